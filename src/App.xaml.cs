@@ -128,7 +128,7 @@ namespace quant
 
         private void LogMachineDetails()
         {
-            ComputerInfo ci = new ComputerInfo();
+            var ci = new Microsoft.VisualBasic.Devices.ComputerInfo();
             var specs = "OS: " + ci.OSPlatform + " v" + ci.OSVersion + Environment.NewLine +
                 ci.OSFullName + Environment.NewLine +
                 "RAM: " + ci.TotalPhysicalMemory +

@@ -20,7 +20,7 @@ namespace quant.Models
         {
             return new Promise<List<List<StockData>>, string>((Action<List<List<StockData>>> resolve, Action<string> reject) =>
             {
-                ResourceManager.ResourceManager.PromiseRequestWithCache("data", "getAvailableDataList", JObject.Parse("{key: '" + key + "'}"))
+                ResourceManager.PromiseRequestWithCache("data", "getAvailableDataList", JObject.Parse("{key: '" + key + "'}"))
                     .Then((JToken data) =>
                     {
                         try

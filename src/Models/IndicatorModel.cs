@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using quant.Utils;
-using quant.Widgets;
-using quant.Utils.LocalConfig;
 
 namespace quant.Models {
     class IndicatorModel {

@@ -27,6 +27,14 @@ namespace quant.Models
         public const int TYPE_STRING = 4;
 
         /// <summary>
+        /// 界面上按种类显示的参数：Bool 以下拉框从字符串列表中选择，即字符串值类型
+        /// </summary>
+        public static class ParamType
+        {
+            public const int Bool = TYPE_STRING;
+        }
+
+        /// <summary>
         /// 值类型，可能是小数、整数、百分数和倍数、字符串等
         /// </summary>
         public int Type;

@@ -93,7 +93,7 @@ namespace quant.Models
                     reject("您已经购买过此数据，无需再次购买。");
                     return;
                 }
-                ResourceManager.ResourceManager.PromiseRequest("data", "purchaseStockDataByKey", JObject.Parse("{key: '1m_2017_01'}"))
+                ResourceManager.PromiseRequest("data", "purchaseStockDataByKey", JObject.Parse("{key: '1m_2017_01'}"))
                     .Then((JToken data) =>
                     {
                         SetIsPurchased(true);

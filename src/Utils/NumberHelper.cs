@@ -30,7 +30,7 @@ namespace quant.Utils
             return numberString;
         }
 
-        public static string GetEnglishNumberString(double number, int fixedCount)
+        public static string GetEnglishNumberString(double number, int fixedCount = 2)
         {
             string numberString = null;
             if (number < 1000D)

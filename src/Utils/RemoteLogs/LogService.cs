@@ -33,7 +33,7 @@ namespace quant.Utils.RemoteLogs
             SendEvent(ev);
         }
 
-        public static void SendSessionEndEvent(Action<bool, object> callback)
+        public static void SendSessionEndEvent(Action<bool, object> callback = null)
         {
             var ev = new JObject
             {

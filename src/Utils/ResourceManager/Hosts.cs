@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using quant.Properties;
 
 namespace quant.Utils.ResourceManager
 {
@@ -22,8 +24,19 @@ namespace quant.Utils.ResourceManager
         public static string GetHost(string hostName)
         {
             if (_hosts.ContainsKey(hostName))
-                return _hosts[hostName];
+                return GetAddress(_hosts[hostName]);
             return string.Empty;
+        }
+
+        /// <summary>
+        /// With the ServerAddress setting set, the scheme, host and port of a fixed address give way
+        /// to it and the rest stays: "http://203.0.113.20:12150/v1" becomes "http://localhost:12150/v1".
+        /// </summary>
+        public static string GetAddress(string url)
+        {
+            if (string.IsNullOrEmpty(Settings.Default.ServerAddress))
+                return url;
+            return Regex.Replace(url, "^[a-z]+://[^/]+", Settings.Default.ServerAddress.TrimEnd('/'));
         }
     }
 }

@@ -56,7 +56,7 @@ namespace quant.Utils.ResourceManager
                     method: "post",
                     url:    "http://203.0.113.10:12110/v1/data/purchase.json",
                     data:   JObject.Parse("{key: 'kline_d_2017'}")
-                ).ToString(),
+                ).GetId(),
                 new InterceptorData(
                     isSuccessful: true,
                     successData: JToken.Parse ( @"

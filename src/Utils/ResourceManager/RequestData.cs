@@ -26,7 +26,7 @@ namespace quant.Utils.ResourceManager
             IsNotRequestWithCache = isNotRequestWithCache;
         }
 
-        public RequestData(string method, string url, JToken data, JObject header, bool isUseCache = true, bool isNotRequestWithCache = false)
+        public RequestData(string method, string url, JToken data = null, JObject header = null, bool isUseCache = true, bool isNotRequestWithCache = false)
         {
             Method = method.ToUpper();
             Url = url;

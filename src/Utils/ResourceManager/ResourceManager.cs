@@ -36,7 +36,7 @@ namespace quant.Utils.ResourceManager
             });
         }
 
-        public static Promise<JToken, string> PromiseRequestWithCache(string apiSet, string apiName, JObject data)
+        public static Promise<JToken, string> PromiseRequestWithCache(string apiSet, string apiName, JObject data = null)
         {
             return PromiseRequest(apiSet, apiName, data, true);
         }
@@ -46,7 +46,7 @@ namespace quant.Utils.ResourceManager
             return PromiseRequest(apiSet, apiName, data, true, true);
         }
 
-        public static void RemoveCache(string apiSet, string apiName, JObject data)
+        public static void RemoveCache(string apiSet, string apiName, JObject data = null)
         {
             SQLiteCache.RemoveApiCacheString(Apis.GetRequestData(apiSet, apiName, data, false, false).GetMD5String());
         }

@@ -1,7 +1,6 @@
 using quant.Models;
 using quant.Utils;
 using quant.Utils.ResourceManager;
-using quant.Views.AI.Zoo;
 using quant.ViewModels.common;
 using System;
 using System.Collections.Generic;

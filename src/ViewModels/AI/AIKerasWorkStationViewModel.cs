@@ -1,7 +1,6 @@
 using AltoHttp;
 using ICSharpCode.AvalonEdit.Document;
 using Newtonsoft.Json.Linq;
-using quant.Behaviors;
 using quant.Extensions;
 using quant.Models;
 using quant.Utils;

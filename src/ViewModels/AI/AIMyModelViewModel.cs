@@ -225,7 +225,7 @@ namespace quant.ViewModels.AI
                     return null;
                 }
                 return currentProject.CurrentFile.AIFile.FileInfo.FullName;
-            });
+            }, null);
 
             projectList = ProjectViewModel.ConvertToProjectVMs(AIHelper.GetProjectList());
 

@@ -11,7 +11,7 @@ namespace quant.ViewModels.Account
         /// Being static readonly, this is built once when the type first loads, so it holds the
         /// user id from that moment.
         /// </summary>
-        private static readonly String qrcodeUrl = "http://203.0.113.10:12151/v1/pay/wechat_pay.png?category=qcoin&user_id=" + User.GetInstance().UserId;
+        private static readonly String qrcodeUrl = Utils.ResourceManager.Hosts.GetAddress("http://203.0.113.10:12151/v1/pay/wechat_pay.png?category=qcoin&user_id=" + User.GetInstance().UserId);
 
         public ImageSource Image
         {

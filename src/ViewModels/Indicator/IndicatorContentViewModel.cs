@@ -89,7 +89,7 @@ namespace quant.ViewModels.Indicator
         {
             get
             {
-                if (indicator.StoreState == IndicatorState.STORE_NOT_UPLOAD)
+                if (indicator.StoreState == IndicatorState.NULL)
                 {
                     switch (indicator.State)
                     {

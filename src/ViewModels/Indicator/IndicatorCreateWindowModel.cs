@@ -476,7 +476,7 @@ namespace quant.ViewModels.Indicator
 										                                                                                                                    promptViewModel.ShowAlert("保存失败", error, new List<string> {"知道了"});
 									                                                                                                                    });
 								                                                                                       });
-								                                var dialogService = new DialogService();
+								                                dialogService = new DialogService();
 								                                dialogService.ShowDialog<IndicatorSaveAsDialog>(this, saveAsDialogModel);
 							                                }
 							                                else
@@ -799,7 +799,7 @@ namespace quant.ViewModels.Indicator
 				                                        foreach (var group in groups)
 					                                        groupViewModels.Add(new IndicatorFunctionGroupViewModel(group));
 				                                        IndicatorFunctionGroups = groupViewModels;
-			                                        });
+			                                        }, null);
 
 			promptViewModel = new PromptViewModel();
 			promptViewModel.OnVisibilityChange += isVisible =>

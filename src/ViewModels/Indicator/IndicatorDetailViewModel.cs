@@ -4,7 +4,7 @@ using System.Windows.Input;
 
 namespace quant.ViewModels.Indicator
 {
-    class IndicatorDetailViewModel : common.StateViewModelBase
+    class IndicatorDetailViewModel : ViewModels.common.StateViewModelBase
     {
         private string type;
         private IndicatorHeaderViewModel headerViewModel;

@@ -51,7 +51,7 @@ namespace quant.ViewModels.Indicator
                 if (indicator.OwnerId == User.GetInstance().UserId)
                 {
                     // 提交到超市
-                    if (indicator.StoreState != IndicatorState.None)
+                    if (indicator.StoreState != IndicatorState.NULL)
                     {
                         switch (indicator.StoreState)
                         {
@@ -168,7 +168,7 @@ namespace quant.ViewModels.Indicator
                     // 本人指标
                     if (indicator.OwnerId == User.GetInstance().UserId)
                     {
-                        if (indicator.StoreState != IndicatorState.None)
+                        if (indicator.StoreState != IndicatorState.NULL)
                         {
                             if (indicator.StoreState == IndicatorState.STORE_REJECTED)
                             {
@@ -194,7 +194,7 @@ namespace quant.ViewModels.Indicator
                     {
                         return;
                     }
-                    if (!"AUDITED".Equals(indicator.State))
+                    if (indicator.State != IndicatorState.AUTO_AUDITED)
                     {
                         MainViewModel.PromptVM.ShowFail("", 1000);
                         return;

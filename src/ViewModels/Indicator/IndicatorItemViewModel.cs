@@ -93,7 +93,7 @@ namespace quant.ViewModels.Indicator
                     {
                         return "免费";
                     }
-                } else if(indicatorItem.StoreState != IndicatorState.None)
+                } else if(indicatorItem.StoreState != IndicatorState.NULL)
                 {
                     switch (indicatorItem.StoreState)
                     {

@@ -154,7 +154,7 @@ namespace quant.ViewModels.Indicator
                 MainViewModel.PromptVM.ShowLoading("删除中", int.MaxValue);
                 IndicatorModel.RemoveIndicatorById(int.Parse(indicatorVM.Id), () => {
                     // 刷新缓存
-                    string cachedSourceToken = IndicatorMainViewModel.Token;
+                    Guid cachedSourceToken = IndicatorMainViewModel.Token;
                     SendDefaultNotificationMessageWithToken("refresh", "current", cachedSourceToken);
                     MainViewModel.PromptVM.ShowSuccess("", 1000);
                 }, (string error) => {

@@ -9,7 +9,6 @@ using quant.Models;
 using quant.ViewModels.common;
 using quant.ViewModels.Indicator.common;
 using quant.Utils;
-using quant.Widgets.promt;
 
 namespace quant.ViewModels.Indicator
 {

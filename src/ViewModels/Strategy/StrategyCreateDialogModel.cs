@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
+using StrategyCreateDialogItem = quant.ViewModels.Indicator.IndicatorCreateDialogItem;
 
 namespace quant.ViewModels.Strategy
 {

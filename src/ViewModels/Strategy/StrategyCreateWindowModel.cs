@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Input;
-using quant.Models.Service;
 
 namespace quant.ViewModels.Strategy
 {
@@ -140,7 +139,7 @@ namespace quant.ViewModels.Strategy
 								// failure callback replaces it.
 								this.promptViewModel.ShowLoading("正在保存", int.MaxValue);
 								StrategyModel
-									.SaveStrategy(rule, isProduction: false)
+									.SaveStrategy(rule, false)
 									.Then((data) => {
 										// The server may return the id under "id" or
 										// "strategy_id". Storing it means the next save carries
@@ -233,18 +232,18 @@ namespace quant.ViewModels.Strategy
 								MessageBoxResult result = System.Windows.MessageBox.Show("确定删除此策略？此操作不可恢复。", "删除策略", MessageBoxButton.YesNo, MessageBoxImage.Warning);
 								if (result == MessageBoxResult.Yes)
 								{
-									this.MainViewModel.PromptVM.ShowLoading("删除中", int.MaxValue);
+									MainViewModel.PromptVM.ShowLoading("删除中", int.MaxValue);
 									StrategyModel
 										.RemoveStrategyById(this.strategy.StrategyId)
 										.Then((data) => {
 											this.SendDefaultNotificationMessageWithToken("refresh", "saved", StrategyMainViewModel.Token);
-											this.MainViewModel.PromptVM.CloseToast();
+											MainViewModel.PromptVM.CloseToast();
 											if (this.window != null)
                                             {
 												this.window.Close();
                                             }
 										}, (error) => {
-											this.MainViewModel.PromptVM.ShowAlert("删除失败", error, new List<string>() { "知道了" });
+											MainViewModel.PromptVM.ShowAlert("删除失败", error, new List<string>() { "知道了" });
 										});
 								}
 							}

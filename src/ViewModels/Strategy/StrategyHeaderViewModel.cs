@@ -168,7 +168,7 @@ namespace quant.ViewModels.Strategy
                 }
             }
 
-            isPublished = dataJSON.GetDataByName<bool>("published", JTokenType.None);
+            isPublished = JSONHelper.GetDataByName<bool>(dataJSON, "published", JTokenType.None);
             if (!isPublished)
             {
                 NameTitle = "策略名称：";
@@ -275,9 +275,9 @@ namespace quant.ViewModels.Strategy
                                     StrategyPublishSettingDialogModel vm = new StrategyPublishSettingDialogModel(
                                         StrategyPublishSettingDialogModel.PublishType.UPDATE, MainViewModel.PromptVM,
                                         strategyId,
-                                        dataJSON.GetDataByName<string>("name"), data.GetDataByName<string>("description"),
-                                        dataJSON.GetDataByName<int>("qcoin"), dataJSON.GetDataByName<int>("points"),
-                                        dataJSON.GetDataByName<bool>("invisible"),
+                                        JSONHelper.GetDataByName<string>(dataJSON, "name"), JSONHelper.GetDataByName<string>(data, "description"),
+                                        JSONHelper.GetDataByName<int>(dataJSON, "qcoin"), JSONHelper.GetDataByName<int>(dataJSON, "points"),
+                                        JSONHelper.GetDataByName<bool>(dataJSON, "invisible"),
                                         () => { SendDefaultNotificationMessageWithToken("refresh", "current", StrategyMainViewModel.Token); parentVM.RefreshById(strategyId, false); });
                                     new MvvmDialogs.DialogService().ShowDialog<StrategyPublishSettingDialog>(this, vm);
                                 },

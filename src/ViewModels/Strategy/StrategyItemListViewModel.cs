@@ -2,7 +2,6 @@ using quant.Controls;
 using quant.Models;
 using quant.Utils;
 using quant.ViewModels;
-using quant.Views.Login;
 using quant.Views.Strategy;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Windows;
 
 using System.Windows.Controls;
 using quant.Views.Strategy;
-using quant.Plugins;
 
 namespace quant.ViewModels.Strategy
 {

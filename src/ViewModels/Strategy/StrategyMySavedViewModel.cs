@@ -260,9 +260,9 @@ namespace quant.ViewModels.Strategy
                     // token.
                     list.Sort(delegate (JToken a, JToken b)
                     {
-                        if (a["__time"] == null)
+                        if (a["_time"] == null)
                             a["_time"] = DateTimeHelper.ConvertISOStringToUnixTime(a["updated_at"].ToString());
-                        if (b["__time"] == null)
+                        if (b["_time"] == null)
                             b["_time"] = DateTimeHelper.ConvertISOStringToUnixTime(b["updated_at"].ToString());
                         return (int)b["_time"] - (int)a["_time"];
                     });

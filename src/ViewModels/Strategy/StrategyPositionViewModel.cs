@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using quant.Models;
 using quant.Utils;
-using quant.ViewModels.Device;
 using quant.ViewModels.common;
 using System.Collections.Generic;
 using System.Windows.Media;

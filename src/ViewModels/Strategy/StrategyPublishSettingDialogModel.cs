@@ -232,7 +232,7 @@ namespace quant.ViewModels.Strategy
                         return;
                     }
 
-                    pVM.ShowLoading(describtion: publishType == PublishType.UPDATE ? "更新发布中，请稍后" : "发布中");
+                    pVM.ShowLoading(publishType == PublishType.UPDATE ? "更新发布中，请稍后" : "发布中");
 
                     var payload = new JObject()
                     {

@@ -1,7 +1,6 @@
 using MvvmDialogs;
 using Newtonsoft.Json.Linq;
 using quant.Models;
-using quant.Services;
 using quant.Utils;
 using quant.ViewModels.common;
 using quant.ViewModels.Strategy.Common;
@@ -105,8 +104,8 @@ namespace quant.ViewModels.Strategy
             this.strategyPartViewModelArray = new List<StrategyRulePartViewModel>();
 
             //策略信息部分VM
-            nameSummaryPartViewModel = new StrategyRuleSummaryPartViewModel(isActive:false, title: new StrategyRuleSummaryTitle(text: "策略信息"),
-                ruleSummaryItemArray: new ObservableCollection<StrategyRuleSummaryPartItem> {
+            nameSummaryPartViewModel = new StrategyRuleSummaryPartViewModel(isActive:false, title: new StrategyRuleSummaryTitle(title: "策略信息"),
+                ruleSummaryArray: new ObservableCollection<StrategyRuleSummaryPartItem> {
                     new StrategyRuleSummaryPartItem(leftText:"名称", leftTextColor:"#333333",rightText: string.IsNullOrEmpty(strategy.StrategyName)?"暂无命名": strategy.StrategyName, rightTextColor: string.IsNullOrEmpty(strategy.StrategyName) ? "#999999" : "#333333"),
                     new StrategyRuleSummaryPartItem(leftText:"描述", leftTextColor:"#333333", rightText: string.IsNullOrEmpty(strategy.StrategyDescription) ? "暂无描述" : strategy.StrategyDescription, rightTextColor: string.IsNullOrEmpty(strategy.StrategyDescription) ? "#999999" : "#333333")
                 }
@@ -121,8 +120,8 @@ namespace quant.ViewModels.Strategy
             this.strategyPartViewModelArray.Add(namePartViewModel);
 
             //策略约定部分VM
-            restrictSummaryPartViewModel = new StrategyRuleSummaryPartViewModel(isActive: false, title: new StrategyRuleSummaryTitle(text: "策略约定"),
-                ruleSummaryItemArray: new ObservableCollection<StrategyRuleSummaryPartItem> {
+            restrictSummaryPartViewModel = new StrategyRuleSummaryPartViewModel(isActive: false, title: new StrategyRuleSummaryTitle(title: "策略约定"),
+                ruleSummaryArray: new ObservableCollection<StrategyRuleSummaryPartItem> {
                     new StrategyRuleSummaryPartItem(rightText:strategy.CandidatesRule.GetBoardString(0)),
                     new StrategyRuleSummaryPartItem(leftText:"并且", leftTextColor:"ORANGE",rightText:strategy.CandidatesRule.GetSTString(0)),
                     new StrategyRuleSummaryPartItem(leftText:"并且", leftTextColor:"ORANGE",rightText: strategy.CandidatesRule.GetBuyRestrictString(0)),
@@ -156,10 +155,10 @@ namespace quant.ViewModels.Strategy
                     GetRule();
 
                     var dialogVM = new StrategyRuleCodeEditDialogModel(
-                        prompt: prompt,
+                        pVM: prompt,
                         title: "编辑选股规则",
-                        ruleText: StrategyData.GetJSONByIndicatorArrays(this.strategy.ChoiceRules).ToString(),
-                        ruleValidation: (ruleText) =>
+                        initCode: StrategyData.GetJSONByIndicatorArrays(this.strategy.ChoiceRules).ToString(),
+                        successCallback: (ruleText) =>
                         {
                             return new Promise<object, string>((resolve, reject) =>
                             {
@@ -219,8 +218,8 @@ namespace quant.ViewModels.Strategy
                 });
 
            // The title tag and its command are both admin-only, and for other users both are null.
-           this.choiceSummaryPartViewModel = new StrategyRuleSummaryPartViewModel(isActive: false, title: new StrategyRuleSummaryTitle(text: "选股规则", tag: User.GetInstance().IsAdmin ? "Code" : null, tagClickCmd: editSummaryCmd),
-                ruleSummaryItemArray: new ObservableCollection<StrategyRuleSummaryPartItem> {
+           this.choiceSummaryPartViewModel = new StrategyRuleSummaryPartViewModel(isActive: false, title: new StrategyRuleSummaryTitle(title: "选股规则", titleButtonIcon: User.GetInstance().IsAdmin ? "Code" : null, titleButtonCommand: editSummaryCmd),
+                ruleSummaryArray: new ObservableCollection<StrategyRuleSummaryPartItem> {
                     new StrategyRuleSummaryPartItem(leftText:"最后", leftTextColor:"#999999", rightText: $"满足以上条件的股票，按照{this.strategy.SortRule.GetSortTypeName()}，{this.strategy.SortRule.GetIsAscendingName()}排序，选出排名前{this.strategy.Limit}名的股票", rightTextColor: "#333333")
                 }
             );
@@ -256,8 +255,8 @@ namespace quant.ViewModels.Strategy
                 }, 10, false);
             }
             //调仓规则部分VM
-            this.transferSummaryPartViewModel = new StrategyRuleSummaryPartViewModel(isActive: false, title: new StrategyRuleSummaryTitle(text: "调仓规则"),
-                ruleSummaryItemArray: new ObservableCollection<StrategyRuleSummaryPartItem> {
+            this.transferSummaryPartViewModel = new StrategyRuleSummaryPartViewModel(isActive: false, title: new StrategyRuleSummaryTitle(title: "调仓规则"),
+                ruleSummaryArray: new ObservableCollection<StrategyRuleSummaryPartItem> {
                     new StrategyRuleSummaryPartItem(rightText:this.strategy.SwitchRule.GetRuleString())
                 }
             );
@@ -267,8 +266,8 @@ namespace quant.ViewModels.Strategy
             this.strategyPartViewModelArray.Add(transferPartViewModel);
 
             //仓位管理部分VM
-            this.positionSummaryPartViewModel = new StrategyRuleSummaryPartViewModel(isActive: false, title: new StrategyRuleSummaryTitle(text: "仓位管理"),
-                ruleSummaryItemArray: new ObservableCollection<StrategyRuleSummaryPartItem> {
+            this.positionSummaryPartViewModel = new StrategyRuleSummaryPartViewModel(isActive: false, title: new StrategyRuleSummaryTitle(title: "仓位管理"),
+                ruleSummaryArray: new ObservableCollection<StrategyRuleSummaryPartItem> {
                     new StrategyRuleSummaryPartItem(rightText:$"按照资金额度，等分{strategy.PositionRule.Args[0]}仓位，每只股票买入一个仓位")
                 }
             );
@@ -357,7 +356,6 @@ namespace quant.ViewModels.Strategy
                     restrictSummaryPartViewModel.RuleSummaryArray[1].RightText = strategy.CandidatesRule.GetSTString(0);
                     break;
                 case "IsNotBuyLimitUp":
-                    strategy.CandidatesRule.IgnoreUpLimit = (bool)value;
                     restrictSummaryPartViewModel.RuleSummaryArray[2].RightText = strategy.CandidatesRule.GetBuyRestrictString(0);
                     break;
                 case "IsNotBuyLimitDown":
@@ -365,7 +363,6 @@ namespace quant.ViewModels.Strategy
                     restrictSummaryPartViewModel.RuleSummaryArray[2].RightText = strategy.CandidatesRule.GetBuyRestrictString(0);
                     break;
                 case "IsNotSellLimitDown":
-                    strategy.CandidatesRule.HoldDownLimit = (bool)value;
                     restrictSummaryPartViewModel.RuleSummaryArray[3].RightText = strategy.CandidatesRule.GetSellRestrictString(0);
                     break;
                 case "IsNotSellLimitUp":
@@ -393,7 +390,7 @@ namespace quant.ViewModels.Strategy
 
         private StrategyChoicePartViewModel CreateStrategyChoicePartViewModel(RoundStrategyData strategy)
         {
-            return new StrategyChoicePartViewModel(ruleArray: new ObservableCollection<ObservableCollection<IndicatorFunction>>(), isLimited: strategy.IsLimited, sortType: strategy.SortRule.SortType, isAscending: strategy.SortRule.IsAscending,selectionCount:strategy.Limit);
+            return new StrategyChoicePartViewModel(funcArrays: new ObservableCollection<ObservableCollection<IndicatorFunction>>(), isLimited: strategy.IsLimited, sortType: strategy.SortRule.SortType, isAscending: strategy.SortRule.IsAscending,selectionCount:strategy.Limit);
         }
         private void OnStrategyChoicePartViewModelRuleChanged(object sender, StrategyRuleChangedEventArgs e)
         {

@@ -233,13 +233,13 @@ namespace quant.ViewModels.common
         }
 
         //定时
-        public void ShowSuccess(string title, int ms = DEFAULT_DURATION)
+        public void ShowSuccess(string title = "", int ms = DEFAULT_DURATION)
         {
             ShowToast(ToastType.SUCCESS, title, ms);
         }
 
         //定时
-        public void ShowFail(string title, int ms = DEFAULT_DURATION)
+        public void ShowFail(string title = "", int ms = DEFAULT_DURATION)
         {
             ShowToast(ToastType.FAIL, title, ms);
         }

@@ -65,7 +65,7 @@ namespace quant.ViewModels.common
 
         }
 
-        public TabModel(string key, string title, string icon, bool isSelected, ViewModelBase vm = null)
+        public TabModel(string key, string title, string icon = "", bool isSelected = false, ViewModelBase vm = null)
         {
             this.key = key;
             this.title = title;

@@ -154,7 +154,7 @@ namespace quant.Views.BBS
         private void InitCookies(WebViewHelper webViewHelper)
         {
             // 先尝试恢复Cookies
-            ResourceManager.ResourceManager.RequestWithCacheDirectly("bbs", "login", null, (data) =>
+            Utils.ResourceManager.ResourceManager.RequestWithCacheDirectly("bbs", "login", null, (data) =>
             {
                 string hZvp_2132_auth = JSONHelper.GetDataByName<string>(data, "hZvp_2132_auth", Newtonsoft.Json.Linq.JTokenType.String);
                 string hZvp_2132_saltkey = JSONHelper.GetDataByName<string>(data, "hZvp_2132_saltkey", Newtonsoft.Json.Linq.JTokenType.String);
@@ -162,7 +162,7 @@ namespace quant.Views.BBS
                 // still set with whatever values were read.
                 if (string.IsNullOrEmpty(hZvp_2132_auth) || string.IsNullOrEmpty(hZvp_2132_saltkey))
                 {
-                    ResourceManager.ResourceManager.RemoveCache("bbs", "login");
+                    Utils.ResourceManager.ResourceManager.RemoveCache("bbs", "login");
                 }
 
                 var setCookiesPromise = webViewHelper.SetCookies("http://bbs.portal.example/", new System.Collections.Generic.List<Cookie>

@@ -78,7 +78,7 @@ namespace quant.Views.Indicator {
                 // The user code and hide_buttons are sent in the query string.
                 webView = new ChromiumWebBrowser(vm.ArticleUrl + "?user_code=" + User.GetInstance().UserCode.ToString() + "&hide_buttons=true");
 
-                webView.LifeSpanHandler = new LifeSpanHandler();
+                webView.LifeSpanHandler = new BBS.BBSMainView.LifeSpanHandler();
 
 
                 // The WinForms browser needs a WindowsFormsHost to sit in the WPF panel.

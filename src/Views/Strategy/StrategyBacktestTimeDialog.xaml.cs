@@ -1,5 +1,4 @@
 using log4net;
-using quant.Services;
 using quant.Utils;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,3 @@
-using quant.Common;
 using System.Windows;
 
 namespace quant.Views.Strategy

@@ -1,4 +1,3 @@
-using quant.Common;
 using quant.ViewModels.Strategy;
 using System.Windows;
 

@@ -1,4 +1,3 @@
-using quant.Http;
 using quant.ViewModels.Strategy;
 using System;
 using System.Windows;

@@ -1,4 +1,3 @@
-using quant.Services;
 using quant.Utils;
 using System.Windows;
 using System.Windows.Controls;

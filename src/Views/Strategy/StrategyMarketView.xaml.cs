@@ -1,4 +1,3 @@
-using quant.Services;
 using quant.ViewModels.Strategy;
 using quant.Utils;
 using System.Windows.Controls;

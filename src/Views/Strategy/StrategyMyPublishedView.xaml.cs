@@ -1,4 +1,3 @@
-using quant.Services;
 using quant.Utils;
 using quant.ViewModels.Strategy;
 using System.Windows.Controls;

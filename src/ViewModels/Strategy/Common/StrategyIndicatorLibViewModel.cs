@@ -220,7 +220,7 @@ namespace quant.ViewModels.Strategy.Common
             {
                 IsUserIndicatorLoading = false;
                 List<IndicatorFunctionGroupViewModel> userFunctionGroups = new List<IndicatorFunctionGroupViewModel>();
-                IndicatorFunctionGroup newGroup = new IndicatorFunctionGroup(0, "10000", "指标公式", "无相关指标公式", new List<IndicatorFunction>());
+                IndicatorFunctionGroup newGroup = new IndicatorFunctionGroup(0, "10000", "指标公式", "无相关指标公式", new List<IndicatorFunction>(), null);
                 userFunctionGroups.Add(new IndicatorFunctionGroupViewModel(newGroup));
                 UserFunctionGroups = userFunctionGroups;
             }

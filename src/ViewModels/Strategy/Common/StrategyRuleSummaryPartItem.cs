@@ -82,7 +82,7 @@ namespace quant.ViewModels.Strategy.Common
             rightTextColor = "transparent";
         }
 
-        public StrategyRuleSummaryPartItem(string leftText, string leftTextColor, string rightText, string rightTextColor) : base()
+        public StrategyRuleSummaryPartItem(string leftText = null, string leftTextColor = COLOR_TRANSPARENT, string rightText = null, string rightTextColor = COLOR_NORMAL) : base()
         {
             this.leftText = leftText;
             this.leftTextColor = leftTextColor;
