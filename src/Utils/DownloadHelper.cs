@@ -12,10 +12,16 @@ namespace quant.Utils
         // 获取缓存文件总大小，以byte为单位
         public static long GetFileCacheBytes()
         {
+            return GetFileCacheBytes(baseCachePath);
+        }
+
+        // 获取缓存目录中文件总大小，以byte为单位
+        public static long GetFileCacheBytes(string cachePath)
+        {
             try
             {
                 long size = 0;
-                var cacheEntries = Directory.GetFileSystemEntries(baseCachePath);
+                var cacheEntries = Directory.GetFileSystemEntries(cachePath);
                 foreach (var entry in cacheEntries)
                 {
                     if (File.Exists(entry))
@@ -44,9 +50,15 @@ namespace quant.Utils
         // 清空缓存
         public static void ClearFileCache()
         {
+            ClearFileCache(baseCachePath);
+        }
+
+        // 清空缓存目录
+        public static void ClearFileCache(string cachePath)
+        {
             try
             {
-                var cacheEntries = Directory.GetFileSystemEntries(baseCachePath);
+                var cacheEntries = Directory.GetFileSystemEntries(cachePath);
                 foreach (var entry in cacheEntries)
                 {
                     try
