@@ -15,7 +15,7 @@ namespace quant.Utils.ResourceManager
             {
                 new RequestData (
                     method: "get",
-                    url:    "http://203.0.113.10:12110/v1/data/available_list.json"
+                    url:    Hosts.GetAddress("http://203.0.113.10:12110/v1/data/available_list.json")
                 ).GetId(),
                 new InterceptorData(
                     isSuccessful: true,
@@ -28,7 +28,7 @@ namespace quant.Utils.ResourceManager
             {
                 new RequestData (
                     method: "get",
-                    url:    "http://203.0.113.10:12110/v1/data/available_list.json?key=d"
+                    url:    Hosts.GetAddress("http://203.0.113.10:12110/v1/data/available_list.json?key=d")
                 ).GetId(),
                 new InterceptorData(
                     isSuccessful: true,
@@ -41,7 +41,7 @@ namespace quant.Utils.ResourceManager
             {
                 new RequestData (
                     method: "get",
-                    url:    "http://203.0.113.10:12110/v1/data/available_list.json?key=1m"
+                    url:    Hosts.GetAddress("http://203.0.113.10:12110/v1/data/available_list.json?key=1m")
                 ).GetId(),
                 new InterceptorData(
                     isSuccessful: true,
@@ -54,7 +54,7 @@ namespace quant.Utils.ResourceManager
             {
                 new RequestData (
                     method: "post",
-                    url:    "http://203.0.113.10:12110/v1/data/purchase.json",
+                    url:    Hosts.GetAddress("http://203.0.113.10:12110/v1/data/purchase.json"),
                     data:   JObject.Parse("{key: 'kline_d_2017'}")
                 ).GetId(),
                 new InterceptorData(

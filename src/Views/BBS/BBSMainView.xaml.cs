@@ -19,6 +19,7 @@ namespace quant.Views.BBS
         private ChromiumWebBrowser webView;
         private WebViewHelper webViewHelper;
         private FrameworkElement refreshButton;
+        private Window window;
         private BBSMainViewModel vm;
 
         /// <summary>
@@ -70,6 +71,7 @@ namespace quant.Views.BBS
 
         private void BBSMainView_Unloaded(object sender, RoutedEventArgs e)
         {
+            WindowMoveAmongScreens.RemoveWindowMoveToAnotherScreenHandler(window, OnScreenChange);
         }
 
         private void BBSMainView_Loaded(object sender, RoutedEventArgs e)
@@ -77,6 +79,8 @@ namespace quant.Views.BBS
             refreshButton = this.FindName("RefreshButton") as FrameworkElement;
             vm = this.DataContext as BBSMainViewModel;
             InitWebView();
+            window = Window.GetWindow(this);
+            WindowMoveAmongScreens.AddWindowMoveToAnotherScreenHandler(window, OnScreenChange);
         }
 
         /// <summary>
