@@ -11,7 +11,7 @@ namespace quant.Tests.Models
     {
         public IndicatorDataTests()
         {
-            TestUser.SignIn();
+            Jobs.Job.SignIn();
         }
 
         [Fact]

@@ -10,7 +10,7 @@ namespace quant.Tests.Models
     {
         public StrategyDataTests()
         {
-            TestUser.SignIn();
+            Jobs.Job.SignIn();
         }
 
         [Fact]
@@ -33,7 +33,7 @@ namespace quant.Tests.Models
         [Fact]
         public void ANewRoundStrategyBelongsToTheUserAndHasTheDefaultRules()
         {
-            int userId = TestUser.SignIn().UserId;
+            int userId = Jobs.Job.SignIn().UserId;
             JToken sent = StrategyData.CreateStrategyByType("Round").ToJSON();
 
             // Compared as text: the unnamed strategy sends "name": null and "description": null.
