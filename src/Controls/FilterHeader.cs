@@ -121,9 +121,9 @@ namespace quant.Controls
             base.OnApplyTemplate();
             this.ContainerGrid = GetTemplateChild("ContainerGrid") as Grid;
             this.ItemsGrid = GetTemplateChild("ItemsGrid") as Grid;
-            // DataSet may have been set before the template existed, and RefreshFilters returns
-            // early then; here only the right button is refreshed, so filters built from an
-            // earlier DataSet depend on a later DataSet change.
+            // DataSet may have been set before the template existed, and RefreshFilters returned
+            // early then, so the filters are built here too.
+            this.RefreshFilters();
             this.RefreshRightButton();
         }
 
