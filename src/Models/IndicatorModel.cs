@@ -510,13 +510,13 @@ namespace quant.Models {
         public DateTime Time;
         public bool IsLimited;
         /// <summary>
-        /// Only id and name are read. Time stays DateTime.MinValue and IsLimited false, and a
-        /// missing field throws.
+        /// Id, name and time (updated_at) are read. IsLimited stays false, and a missing field throws.
         /// </summary>
         public static SavedIndicatorItem GetObjectByJSON(JToken jt) {
             return new SavedIndicatorItem {
                 Id = jt["_id"].ToString(),
                 Name = jt["name"].ToString(),
+                Time = DateTimeHelper.ConvertISOStringToDateTime(jt["updated_at"].ToString()),
             };
         }
 

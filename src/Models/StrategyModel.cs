@@ -8,9 +8,9 @@ namespace quant.Models
 {
     class StrategyModel
     {
-        public static void GetLeaderboardStrategies(JToken paramsData, Action<List<PublishedStrategyItem>> successCallback, Action<string> errorCallback)
+        public static void GetLeaderboardStrategies(JToken paramsData, Action<List<PublishedStrategyItem>> successCallback, Action<string> errorCallback, bool useCache = true)
         {
-            ResourceManager.RequestWithCache("backtrack", "getMarketLeaderboard", (JObject)paramsData, strategyDatas => {
+            ResourceManager.Request("backtrack", "getMarketLeaderboard", (JObject)paramsData, strategyDatas => {
                 var result = new List<PublishedStrategyItem>();
                 // One malformed entry is logged and skipped, so the rest of the list still loads.
                 foreach (JToken strategy in strategyDatas)
@@ -26,7 +26,7 @@ namespace quant.Models
                 }
 
                 successCallback?.Invoke(result);
-            }, errorCallback);
+            }, errorCallback, useCache);
         }
 
         public static void GetMySubscribedStrategies(Action<List<PublishedStrategyItem>> successCallback, Action<string> errorCallback)

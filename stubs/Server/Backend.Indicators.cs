@@ -74,15 +74,16 @@ namespace Server
             return new JObject();
         }
 
-        /// <summary>An indicator in full; its formula only to its owner and buyers, its id only to its owner.</summary>
+        /// <summary>An indicator in full; its formula only to its owner and buyers, its id to its owner and, when it is on the market, to anyone.</summary>
         private object IndicatorInfo(Call call)
         {
             JObject indicator = Indicator(call);
             var info = (JObject)indicator.DeepClone();
             info.Merge(IndicatorItem(indicator, call));
-            if ((int)indicator["user_id"] == call.User.Id)
+            bool own = (int)indicator["user_id"] == call.User.Id;
+            if (own || (string)indicator["publish_state"] == "AUDITED")
                 info["id"] = indicator["_id"];
-            else if (!Is(info, "purchased"))
+            if (!own && !Is(info, "purchased"))
                 info.Remove("formula");
             return info;
         }
@@ -180,7 +181,7 @@ namespace Server
 
         private object MySavedIndicators(Call call)
         {
-            var saved = indicators.Values.Where(i => !Is(i, "published") && (int)i["user_id"] == call.User.Id).Select(i => new JObject { ["_id"] = i["_id"], ["name"] = i["name"] });
+            var saved = indicators.Values.Where(i => !Is(i, "published") && (int)i["user_id"] == call.User.Id).Select(i => new JObject { ["_id"] = i["_id"], ["name"] = i["name"], ["updated_at"] = i["updated_at"] });
             return new JObject { ["saved"] = new JArray(saved) };
         }
 

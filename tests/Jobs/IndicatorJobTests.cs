@@ -50,6 +50,7 @@ namespace quant.Tests.Jobs
             var tab = new IndicatorMySavedViewModel(new IndicatorMainViewModel());
             IndicatorSavedItemListViewModel list = tab.SavedListViewModel;
             Until(() => list.ItemModelList.Any(item => item.Id == id));
+            Assert.StartsWith(System.DateTime.Now.Year + "年", list.ItemModelList.Single(item => item.Id == id).Time);
             list.SelectedIndex = list.ItemModelList.FindIndex(item => item.Id == id);
             Until(() => tab.SavedDetailViewModel.IsSuccessful);
             Assert.Equal("放量上涨", tab.SavedDetailViewModel.Indicator.Name);
@@ -94,9 +95,13 @@ namespace quant.Tests.Jobs
             List(paid, 100);
 
             SignIn();
-            var market = new IndicatorMarketViewModel(new IndicatorMainViewModel()).MarketListViewModel;
+            var tab = new IndicatorMarketViewModel(new IndicatorMainViewModel());
+            IndicatorItemListViewModel market = tab.MarketListViewModel;
             Until(() => market.ItemModelList.Any(item => item.Id == free.IndicatorID.ToString()));
-            Reply<bool>((ok, fail) => IndicatorModel.PurchaseIndicatorById(free.IndicatorID, "QCOIN", () => ok(true), fail));
+            // The detail's header buys the indicator of the id that the detail reads.
+            market.SelectedIndex = market.ItemModelList.IndexOf(market.ItemModelList.Single(item => item.Id == free.IndicatorID.ToString()));
+            Until(() => tab.MarketDetailViewModel.IsSuccessful);
+            Reply<bool>((ok, fail) => IndicatorModel.PurchaseIndicatorById(tab.MarketDetailViewModel.Indicator.IndicatorID, "QCOIN", () => ok(true), fail));
             Assert.Equal("余额不足，未能支付", Refusal<bool>((ok, fail) => IndicatorModel.PurchaseIndicatorById(paid.IndicatorID, "QCOIN", () => ok(true), fail)));
 
             var purchased = new IndicatorItemListViewModel("my_subscribed");
@@ -116,6 +121,18 @@ namespace quant.Tests.Jobs
                 System.Threading.Thread.Sleep(200);
                 return Reply(IndicatorLib.GetUserIndicatorGroups())[0].childFunctions.Count == 0;
             });
+        }
+
+        [Fact]
+        public void ARandomTestCaseMayBeAnyStockOfTheListAndAnyYear()
+        {
+            SignIn();
+            StockSummary[] stocks = Reply<StockSummary[]>(StockSummary.GetAvailableStockList);
+            Until(() => IndicatorTestCaseViewModel.GetRandomTestCase().Symbol != "SH000001");   // the list has come
+
+            List<IndicatorTestCase> drawn = Enumerable.Range(0, 400).Select(i => IndicatorTestCaseViewModel.GetRandomTestCase()).ToList();
+            Assert.Equal(stocks.Length, drawn.Select(testCase => testCase.Symbol).Distinct().Count());
+            Assert.Equal(IndicatorTestCase.GetDefaultAvailableIntYears().Count, drawn.Select(testCase => testCase.Year).Distinct().Count());
         }
 
         [Fact]

@@ -46,6 +46,14 @@ namespace quant.Tests.Jobs
             list.FetchMoreDataCmd.Execute(null);
             Until(() => list.ItemModelList.Count == 21);
             Assert.All(list.ItemModelList, item => Assert.Equal("round", item.Strategy.StrategyType));
+
+            // Subscribed, the second page's strategy comes first: the next page is asked anew, not taken from before.
+            string moved = list.ItemModelList[20].Id;
+            Reply(StrategyModel.SubscribeStrategyById(moved, "round"));
+            market.FilterChangeCmd.Execute(new List<int> { 2, 0 });
+            Until(() => list.ItemModelList.Count == 20 && list.ItemModelList[0].Id == moved);
+            list.FetchMoreDataCmd.Execute(null);
+            Until(() => list.ItemModelList.Count == 21);
             Assert.Equal(21, list.ItemModelList.Select(item => item.Id).Distinct().Count());
         }
 
@@ -113,6 +121,7 @@ namespace quant.Tests.Jobs
             Assert.Equal("回测", detail.HeaderViewModel.Name);
             Until(() => detail.ReportViewModel.IsSuccessful);
             Assert.Equal("2017年1月2日", detail.ReportViewModel.StartTimeInDay);
+            Assert.Equal("2018年1月2日", detail.ReportViewModel.EndTimeInDay);
             Assert.Equal(0, detail.ReportViewModel.Returns);
 
             StrategyDetailTabsViewModel tabs = detail.TabsViewModel;

@@ -678,6 +678,7 @@ namespace quant.ViewModels.Indicator
 					                        {
 						                        var testCase = IndicatorTestCaseViewModel.GetRandomTestCase();
 						                        testCaseViewModel.TestCase = testCase;
+						                        indicator.TestCases[indicatorTestCases.IndexOf(testCaseViewModel)] = testCase;
 					                        }
 				                        });
 			}

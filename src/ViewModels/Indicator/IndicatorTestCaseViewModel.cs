@@ -27,13 +27,13 @@ namespace quant.ViewModels.Indicator
             }
             else
             {
-                StockSummary stock = availableStocks[random.Next(0, availableStocks.Length - 1)];
+                StockSummary stock = availableStocks[random.Next(0, availableStocks.Length)];
                 result.Symbol = stock.Symbol;
                 result.Stockname = stock.Stockname;
             }
 
             List<int> availableYears = IndicatorTestCase.GetDefaultAvailableIntYears();
-            result.Year = availableYears[random.Next(0, availableYears.Count - 1)];
+            result.Year = availableYears[random.Next(0, availableYears.Count)];
 
             return result;
         }

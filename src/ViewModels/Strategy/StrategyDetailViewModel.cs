@@ -152,7 +152,7 @@ namespace quant.ViewModels.Strategy
                             {
                                 this.TabsViewModel = new StrategyDetailTabsViewModel(this, this.strategyId);
                                 this.HeaderViewModel = new StrategyHeaderViewModel(this, this.strategyId, data);
-                                this.ReportViewModel = new StrategyReportViewModel(this, this.strategyId, true);
+                                this.ReportViewModel = new StrategyReportViewModel(this, this.strategyId, true, this.IsPublished);
 
                                 // The delay lets the new child view models bind before the success
                                 // state is shown.

@@ -248,7 +248,7 @@ namespace quant.ViewModels.Strategy
                         }, errorMessage =>
                         {
                             OnError(errorMessage);
-                        });
+                        }, false);
                     }
                 });
             }

@@ -325,10 +325,10 @@ namespace quant.ViewModels.Strategy
             }
         }
 
-        public StrategyReportViewModel(ViewModels.common.IRefreshable parentVM, string strategyId, bool isLoadingImmediately = false)
+        public StrategyReportViewModel(ViewModels.common.IRefreshable parentVM, string strategyId, bool isLoadingImmediately = false, bool isPublished = true)
         {
             this.parentVM = parentVM;
-            isPublished = true;
+            this.isPublished = isPublished;
             this.strategyId = strategyId;
             IsWaiting = true;
 
