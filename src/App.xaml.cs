@@ -70,7 +70,7 @@ namespace quant
             // Analytics starts through a 1 ms timeout rather than inline.
             TimerHelper.SetTimeout(() =>
             {
-                LogService.Init(new EventOptions("com.example.quant", "http://api.analytics.example/v1"));
+                LogService.Init(new EventOptions("com.example.quant", Utils.ResourceManager.Hosts.GetAddress("http://api.analytics.example/v1")));
                 LogService.SendSessionStartEvent();
             }, 1);
 

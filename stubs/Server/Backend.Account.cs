@@ -1,5 +1,5 @@
 // The stand-in back-end's sign-in service, account and billing, and its plain requests: stocks, market
-// data purchase, forum sign-in, update information and images.
+// data purchase, forum sign-in, update information, analytics events and images.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -151,7 +151,24 @@ namespace Server
             };
         }
 
-        // Update information: the running version is the current one.
+        /// <summary>The update service's own call, for tests: the latest version, which any other running version is to be upgraded to.</summary>
+        public void SetLatestVersion(string version)
+        {
+            lock (users)
+                latestVersion = version;
+        }
+
+        /// <summary>The analytics events received in this run, one package ({events, common, base_time}) a post.</summary>
+        public JObject[] Events
+        {
+            get
+            {
+                lock (users)
+                    return events.ToArray();
+            }
+        }
+
+        // Update information: with no latest version set, the running version is the current one.
         private object UpdateServer(Call call)
         {
             return new JObject { ["info_url"] = call.Root + "/v1/datasets", ["package_url"] = call.Root + "/v1/dataset-packages/" };
@@ -159,7 +176,19 @@ namespace Server
 
         private object UpdateMeta(Call call)
         {
-            return new JObject { ["need_upgrade"] = false, ["commit_to"] = call["current_version"], ["upgrade_package_name"] = "" };
+            bool upgrade = latestVersion != null && latestVersion != call["current_version"];
+            return new JObject
+            {
+                ["need_upgrade"] = upgrade,
+                ["commit_to"] = upgrade ? latestVersion : call["current_version"],
+                ["upgrade_package_name"] = upgrade ? call["repo_name"] + "_" + latestVersion + ".7z" : "",
+            };
+        }
+
+        private object ReceiveEvents(Call call)
+        {
+            events.Add(call.Body);
+            return new JObject();
         }
 
         private object Image(Call call)

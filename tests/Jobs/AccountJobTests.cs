@@ -29,6 +29,16 @@ namespace quant.Tests.Jobs
         }
 
         [Fact]
+        public void SigningOutForgetsTheUserAndTheRequestsAfterItCarryNoToken()
+        {
+            SignIn();
+            // The sign-out button's call (AccountMainViewModel.OnNavButtonClick asks first in a MessageBox).
+            User.ClearUser();
+            Assert.Null(User.GetInstance());
+            Assert.Equal("请先登录", Refusal(ResourceManager.PromiseRequest("backtrack", "fetchAccount", null)));
+        }
+
+        [Fact]
         public void RefreshingTheAccountShowsTheBalanceAndVipLevelThatBillingSet()
         {
             User user = SignIn("vip", "会员");

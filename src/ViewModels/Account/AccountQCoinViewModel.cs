@@ -8,10 +8,9 @@ namespace quant.ViewModels.Account
     class AccountQCoinViewModel: ViewModelBase
     {
         /// <summary>
-        /// Being static readonly, this is built once when the type first loads, so it holds the
-        /// user id from that moment.
+        /// Built with each page, so it holds the id of the user signed in when the page opens.
         /// </summary>
-        private static readonly String qrcodeUrl = Utils.ResourceManager.Hosts.GetAddress("http://203.0.113.10:12151/v1/pay/wechat_pay.png?category=qcoin&user_id=" + User.GetInstance().UserId);
+        private readonly String qrcodeUrl = Utils.ResourceManager.Hosts.GetAddress("http://203.0.113.10:12151/v1/pay/wechat_pay.png?category=qcoin&user_id=" + User.GetInstance().UserId);
 
         public ImageSource Image
         {
