@@ -257,46 +257,43 @@ namespace quant.Models
                 }
 
                 // Loading any group fills indicatorById as a side effect, so the groups are loaded
-                // first and the id is checked again after.
-                if (systemStoplossGroups == null || systemIndicatorGroups == null || userIndicatorGroups == null)
+                // first (a loaded group resolves at once) and the id is checked again after.
+                Utils.Promise<List<IndicatorFunctionGroup>, string>.All(new List<Promise<List<IndicatorFunctionGroup>, string>>
                 {
-                    Utils.Promise<List<IndicatorFunctionGroup>, string>.All(new List<Promise<List<IndicatorFunctionGroup>, string>>
+                    GetSystemStoplossGroups(),
+                    GetSystemIndicatorGroups(),
+                    GetUserIndicatorGroups(true)
+                }).Then(data => {
+                    if (indicatorById.ContainsKey(id))
                     {
-                        GetSystemStoplossGroups(),
-                        GetSystemIndicatorGroups(),
-                        GetUserIndicatorGroups(true)
-                    }).Then(data => {
-                        if (indicatorById.ContainsKey(id))
-                        {
-                            resolve(indicatorById[id].Clone());
-                            return;
-                        }
+                        resolve(indicatorById[id].Clone());
+                        return;
+                    }
 
-                        // The key includes the id, so TaskRestraint handles requests for different
-                        // ids separately.
-                        TaskRestraint.PushTask("indicator_getIndicatorsByIds_" + id, () => {
-                            // 没有该指标，网络请求
-                            return new Promise<object, object>((resolve1, reject1) => {
-                                // The id is spliced in unquoted, so it has to be valid JSON at
-                                // that spot, such as a number or an array.
-                                ResourceManager.Request("indicator", "getIndicatorsByIds", JObject.Parse("{indicator_list: " + id + "}"), datas => {
-                                    resolve1(datas);
-                                }, error => {
-                                    reject1(error);
-                                }, false, false);
-                            });
-                        }, 5000).Then(datas => {
-
-                            // Only the first returned item is used; parsing it also adds it to
-                            // indicatorById, so later lookups are answered from memory.
-                            resolve(GetIndicatorFunctionByJSON(((JArray)datas)[0], "").Clone());
-                        }, error => {
-                            reject((string)error);
+                    // The key includes the id, so TaskRestraint handles requests for different
+                    // ids separately.
+                    TaskRestraint.PushTask("indicator_getIndicatorsByIds_" + id, () => {
+                        // 没有该指标，网络请求
+                        return new Promise<object, object>((resolve1, reject1) => {
+                            // The id is spliced in unquoted, so it has to be valid JSON at
+                            // that spot, such as a number or an array.
+                            ResourceManager.Request("indicator", "getIndicatorsByIds", JObject.Parse("{indicator_list: " + id + "}"), datas => {
+                                resolve1(datas);
+                            }, error => {
+                                reject1(error);
+                            }, false, false);
                         });
+                    }, 5000).Then(datas => {
+
+                        // Only the first returned item is used; parsing it also adds it to
+                        // indicatorById, so later lookups are answered from memory.
+                        resolve(GetIndicatorFunctionByJSON(((JArray)datas)[0], "").Clone());
                     }, error => {
-                        reject(error);
+                        reject((string)error);
                     });
-                }
+                }, error => {
+                    reject(error);
+                });
             });
         }
 

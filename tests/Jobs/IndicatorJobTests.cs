@@ -35,6 +35,20 @@ namespace quant.Tests.Jobs
             Reply<bool>((ok, fail) => IndicatorModel.SubmitToStore(indicator.IndicatorID, ipps, () => ok(true), fail));
         }
 
+        /// <summary>
+        /// The strategy editor opening again until its list of bought indicators meets the condition: it
+        /// marks the lists to be refreshed, and TaskRestraint answers from the last request for 5 s.
+        /// </summary>
+        private static void UntilEditorLists(System.Func<List<IndicatorFunction>, bool> condition)
+        {
+            Until(() =>
+            {
+                IndicatorLib.MarkIndicatorsToBeRefreshed();
+                System.Threading.Thread.Sleep(200);
+                return condition(Reply(IndicatorLib.GetUserIndicatorGroups())[0].childFunctions);
+            });
+        }
+
         [Fact]
         public void ASavedIndicatorIsListedOpenedSavedAsAndDeleted()
         {
@@ -108,19 +122,26 @@ namespace quant.Tests.Jobs
             Until(() => purchased.ItemModelList.Count > 0);
             IndicatorItemViewModel bought = purchased.ItemModelList.Single();
             Assert.Equal(free.IndicatorID.ToString(), bought.Id);
-            IndicatorLib.MarkIndicatorsToBeRefreshed();
-            Assert.Contains(Reply(IndicatorLib.GetUserIndicatorGroups())[0].childFunctions, function => function.ID == bought.Id);
+            UntilEditorLists(functions => functions.Any(function => function.ID == bought.Id));
 
             purchased.ContextItemList[0].Action.Execute(bought);   // 编写策略时隐藏
             Until(() => bought.Indicator.Enabled == false);
-            // The strategy editor opening again: it marks the lists to be refreshed, and TaskRestraint
-            // answers from the last request for 5 s.
-            Until(() =>
-            {
-                IndicatorLib.MarkIndicatorsToBeRefreshed();
-                System.Threading.Thread.Sleep(200);
-                return Reply(IndicatorLib.GetUserIndicatorGroups())[0].childFunctions.Count == 0;
-            });
+            UntilEditorLists(functions => functions.Count == 0);
+        }
+
+        [Fact]
+        public void AnotherAuthorsFormulaOfAPastedRuleIsLookedUpWhenTheLibraryIsLoaded()
+        {
+            SignIn("author", "公式作者");
+            IndicatorData other = Formula("缩量回调", "SLHT");
+            Publish(other);
+
+            SignIn();
+            IndicatorLib.MarkIndicatorsToBeRefreshed();   // a new strategy editor, whose rule parts load the library
+            Reply(IndicatorLib.GetSystemStoplossGroups());
+            Reply(IndicatorLib.GetSystemIndicatorGroups());
+            Reply(IndicatorLib.GetUserIndicatorGroups(true));
+            Assert.Equal("缩量回调", Reply(IndicatorLib.GetIndicatorByIdAndArgs(other.IndicatorID.ToString(), new object[0])).Name);
         }
 
         [Fact]
