@@ -115,10 +115,15 @@ namespace quant
         private static void UnhandledExceptionOccured(object sender, UnhandledExceptionEventArgs args)
         {
             var logPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\quant\\log.txt";
-            new DialogService().ShowMessageBox(
-                (INotifyPropertyChanged)app.DataContext,
-                @"非常抱歉，由于出现了未知的错误，应用不得不关闭。错误报告存放在" + logPath + Environment.NewLine + "如果错误持续发生，请添加客服微信support_helper获得更多帮助。",
-                @"未知错误", MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.None);
+            var message = @"非常抱歉，由于出现了未知的错误，应用不得不关闭。错误报告存放在" + logPath + Environment.NewLine + "如果错误持续发生，请添加客服微信support_helper获得更多帮助。";
+            if (app != null) {
+                new DialogService().ShowMessageBox(
+                    (INotifyPropertyChanged)app.DataContext,
+                    message,
+                    @"未知错误", MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.None);
+            } else {
+                MessageBox.Show(message, @"未知错误", MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.None);
+            }
 
             Exception ex = (Exception)args.ExceptionObject;
             LogService.SendExceptionEvent(ex);
