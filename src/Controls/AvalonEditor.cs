@@ -196,11 +196,11 @@ namespace quant.Controls
                 // 保存
                 if (e.Key == Key.S && this.SaveCommand != null)
                 {
-                    // Shows the wait cursor while saving and restores the arrow 200 ms later.
+                    // Shows the wait cursor while saving and clears the override 200 ms later.
                     Mouse.OverrideCursor = Cursors.Wait;
                     this.SaveCommand.Execute(this.textEditor.Text);
                     Utils.TimerHelper.SetTimeout(() => {
-                        Mouse.OverrideCursor = Cursors.Arrow;
+                        Mouse.OverrideCursor = null;
                     }, 200, true);
                 }
                 else if (e.Key == Key.Oem2)
