@@ -45,8 +45,7 @@ namespace quant.Controls
 
         /// <summary>
         /// The default is an empty string, which the typed getter turns into null;
-        /// RefreshFunctionState dereferences it, so a function must be set before the template is
-        /// applied.
+        /// RefreshFunctionState renders no parameters while it is null.
         /// </summary>
         public static readonly DependencyProperty IndicatorFunctionProperty = DependencyProperty.Register(
             "IndicatorFunction",
@@ -76,12 +75,11 @@ namespace quant.Controls
         }
 
         /// <summary>
-        /// This casts NewValue straight to bool, so setting IsActive to a non-bool value throws
-        /// here even though the getter tolerates it.
+        /// Non-bool values of NewValue are treated as false, matching the getter.
         /// </summary>
         private static void OnIsActivePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((IndicatorCell)d).UpdateIsActiveProperty((bool)e.NewValue);
+            ((IndicatorCell)d).UpdateIsActiveProperty(e.NewValue is bool && (bool)e.NewValue);
         }
 
         private static void OnIndicatorFunctionPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -104,7 +102,7 @@ namespace quant.Controls
                 object val = GetValue(IsActiveProperty);
                 // The property defaults to an empty string, not false, so the type is checked
                 // before unboxing; any non-bool value reads as inactive.
-                return val.GetType().Equals(typeof(Boolean)) && (Boolean)val;
+                return val is Boolean && (Boolean)val;
             }
             set { SetValue(IsActiveProperty, value); }
         }
@@ -271,6 +269,9 @@ namespace quant.Controls
             // instead.
             if(headerTextBlock1 != null)
             {
+                contentWrapper.Children.Clear();
+                if (IndicatorFunction == null)
+                    return;
                 Style comboBoxStyle = FindResource("ComboBoxFlatStyle") as Style;
                 if (string.IsNullOrEmpty(IndicatorFunction.Category))
                 {
@@ -286,8 +287,8 @@ namespace quant.Controls
                     headerTextBlock2.Text = IndicatorFunction.Category.Substring(IndicatorFunction.Category.Length - 2);
                 }
 
-                // Children are appended without clearing contentWrapper, so a second call adds a
-                // second copy of the pattern.
+                // contentWrapper was cleared above, so each call rebuilds a single copy of the
+                // pattern.
                 Dictionary<string, IndicatorParam> paramMap = new Dictionary<string, IndicatorParam>();
                 foreach (IndicatorParam param in IndicatorFunction.Params)
                 {
