@@ -28,8 +28,8 @@ namespace quant.Controls
         public static readonly DependencyProperty IsRuleEnabledProperty = DependencyProperty.Register("IsRuleEnabled", typeof(Object), typeof(IndicatorCellGroup), new PropertyMetadata("", OnIsRuleEnabledPropertyChanged));
 
         /// <summary>
-        /// The default is "", yet the change handler casts NewValue to bool, so only bool values
-        /// may be assigned after the default.
+        /// The default is ""; the change handler and the getter read any non-bool or null value
+        /// as inactive.
         /// </summary>
         public static readonly DependencyProperty IsActiveProperty = DependencyProperty.Register("IsActive", typeof(Object), typeof(IndicatorCellGroup), new PropertyMetadata("", OnIsActivePropertyChanged));
 
@@ -85,8 +85,8 @@ namespace quant.Controls
         private static void OnIsActivePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             IndicatorCellGroup indicatorCellGroup = (IndicatorCellGroup)d;
-            // Unboxing cast; setting a non-bool value here throws InvalidCastException.
-            indicatorCellGroup.UpdateIsActiveProperty((bool)e.NewValue);
+            // A non-bool or null value is read as inactive.
+            indicatorCellGroup.UpdateIsActiveProperty(e.NewValue as bool? ?? false);
         }
 
         private static void OnIndicatorFunctionsPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -116,7 +116,7 @@ namespace quant.Controls
             {
                 Object value = GetValue(IsRuleEnabledProperty);
                 // Anything other than a boxed true, including the "" default, reads as false.
-                return value.GetType().Equals(typeof(Boolean)) && (Boolean)value;
+                return value is Boolean && (Boolean)value;
             }
             set { SetValue(IsRuleEnabledProperty, value); }
         }
@@ -126,7 +126,7 @@ namespace quant.Controls
             get
             {
                 Object value = GetValue(IsActiveProperty);
-                return value.GetType().Equals(typeof(Boolean)) && (Boolean)value;
+                return value is Boolean && (Boolean)value;
             }
             set { SetValue(IsActiveProperty, value); }
         }
@@ -238,10 +238,24 @@ namespace quant.Controls
         private void UpdateIndicatorFunctionsProperty(ICollection<IndicatorFunction> funcs)
         {
             RefreshFunctionsState();
+            if (funcs == null)
+            {
+                indicatorCellViewModelArray?.Clear();
+            }
+            if (hintTextBlock != null)
+            {
+                hintTextBlock.Visibility = indicatorCellViewModelArray == null || indicatorCellViewModelArray.Count == 0 ? Visibility.Visible : Visibility.Hidden;
+            }
         }
 
         private void IndicatorFunctions_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            // Before the template is applied there are no cells; OnApplyTemplate builds them.
+            if (indicatorCellViewModelArray == null)
+            {
+                return;
+            }
+
             // Each cell takes half of the width left after 150 units, e.g. ActualWidth 450 gives
             // 150; a negative result is not clamped here, unlike RefreshFunctionsState.
             double width = (ActualWidth - 150) / 2;
@@ -258,7 +272,7 @@ namespace quant.Controls
                             (IndicatorFunction)e.NewItems[0],
                             RefreshCellsSelection,
                             RefreshCellsClose,
-                            RefreshCellsChange));
+                            RefreshCellsChange) { IsEnabled = IsRuleEnabled });
                     break;
 
                 case NotifyCollectionChangedAction.Move:
@@ -278,7 +292,7 @@ namespace quant.Controls
                             (IndicatorFunction)e.NewItems[0],
                             RefreshCellsSelection,
                             RefreshCellsClose,
-                            RefreshCellsChange);
+                            RefreshCellsChange) { IsEnabled = IsRuleEnabled };
                     break;
 
                 case NotifyCollectionChangedAction.Reset:
@@ -426,7 +440,7 @@ namespace quant.Controls
                 indicatorCellViewModelArray = new ObservableCollection<IndicatorCellViewModel>();
                 foreach (var item in IndicatorFunctions)
                 {
-                    indicatorCellViewModelArray.Add(new IndicatorCellViewModel(false, width, item, RefreshCellsSelection, RefreshCellsClose, RefreshCellsChange));
+                    indicatorCellViewModelArray.Add(new IndicatorCellViewModel(false, width, item, RefreshCellsSelection, RefreshCellsClose, RefreshCellsChange) { IsEnabled = IsRuleEnabled });
                 }
                 indicatorItemsControl.ItemsSource = indicatorCellViewModelArray;
             }
