@@ -34,8 +34,8 @@ namespace quant.Controls
         private Button button;
 
         /// <summary>
-        /// With a Command set, the inner template button binds Command and CommandParameter to the
-        /// DataContext; otherwise a click opens a preview of Source when it is a BitmapImage.
+        /// With a Command set, the inner template button binds Command and CommandParameter to this
+        /// control's own properties; otherwise a click opens a preview of Source when it is a BitmapImage.
         /// </summary>
         public override void OnApplyTemplate()
         {
@@ -45,9 +45,9 @@ namespace quant.Controls
             this.button = this.GetTemplateChild("Button") as Button;
             if(this.Command != null)
             {
-                this.button.SetBinding(Button.CommandProperty, new Binding { Path = new PropertyPath("Command"), Source = DataContext });
+                this.button.SetBinding(Button.CommandProperty, new Binding { Path = new PropertyPath("Command"), Source = this });
                 if (this.CommandParameter != null)
-                    this.button.SetBinding(Button.CommandParameterProperty, new Binding { Path = new PropertyPath("CommandParameter"), Source = DataContext });
+                    this.button.SetBinding(Button.CommandParameterProperty, new Binding { Path = new PropertyPath("CommandParameter"), Source = this });
             }
             else
             {
