@@ -108,6 +108,7 @@ namespace quant.Controls
 		            </Rule>
 		            <Rule color='NumberLiteral'>
 			            \b0[xX][0-9a-fA-F]+  # hex number
+			            |
 			            (	\b\d+(\.[0-9]+)?   #number with optional floating point
 			            |	\.[0-9]+           #or just starting with floating point
 			            )
