@@ -56,7 +56,7 @@ namespace quant.Extensions
                         sb.Append(Encoding.Unicode.GetString(bytes));
                         position = ma.Index + ma.Length;
                     }
-                    if (position < str.Length - 1)
+                    if (position < str.Length)
                     {
                         sb.Append(str.Substring(position));
                     }
