@@ -681,7 +681,7 @@ namespace quant.Models
                     // Values of 1 or more are written as a truncated integer.
                     if (DefaultValue < 1)
                     {
-                        dealedJObject["default"] = (int)(DefaultValue * 100) + "%";
+                        dealedJObject["default"] = (int)((decimal)DefaultValue * 100) + "%";
                     }
                     else
                     {

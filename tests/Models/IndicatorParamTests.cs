@@ -19,6 +19,10 @@ namespace quant.Tests.Models
             Assert.Equal(0.15, param.CurrentValue, 10);
             Assert.True(param.IsValid);
             Assert.True(JToken.DeepEquals(json, param.ToJSON()), param.ToJSON().ToString());
+
+            // 0.29 * 100 lies just below 29 in floating point; the default must not drop a percent.
+            json["params"]["default"] = "29%";
+            Assert.Equal("29%", (string)IndicatorParam.GetIndicatorParamByJSON(json).ToJSON()["params"]["default"]);
         }
 
         [Fact]
