@@ -306,6 +306,8 @@ namespace Quant
                     else
                         SpectrumPathlength = 1.0 / ( ys[0] );
                     }
+                if (!returnValue)
+                    return returnValue;
                 }
             // The same scaling appears again below for when ProcPreSubtractPath is false; only one
             // of the two runs, either before or after subtraction.
@@ -401,16 +403,17 @@ namespace Quant
                             }
                         }
 
-                    // The offset is subtracted before the scaled reference. A failure here is
-                    // overwritten by the SubtractScaled result.
-                    if (QuantParam.QuantGeneral.RefOffset != 0)
+                    // The offset is subtracted before the scaled reference. A failure here
+                    // skips the scaled subtraction.
+                    if (returnValue && QuantParam.QuantGeneral.RefOffset != 0)
                         {
                         returnValue = VectorOperations.Subtract( UpdatedSpectrum, QuantParam.QuantGeneral.RefOffset );
                         }
                     //
                     // Do subtraction
                     //
-                    returnValue = VectorOperations.SubtractScaled( UpdatedSpectrum, RefSpectrum, ScaleFactor );
+                    if (returnValue)
+                        returnValue = VectorOperations.SubtractScaled( UpdatedSpectrum, RefSpectrum, ScaleFactor );
                     if (returnValue)
                         {
                         QuantParam.QuantProcessing.ProcCurrentSubtractFactor = ScaleFactor;
@@ -418,7 +421,7 @@ namespace Quant
                     else
                         {
                         ErrorList.Add( Quant.Properties.Resources.IDS_PredSub3 );
-
+                        return returnValue;
                         }
                     }
                 else if (QuantParam.QuantProcessing.ProcSubtractOption == (int)SubtractTypeEnum.Autosubtract)
@@ -490,7 +493,8 @@ namespace Quant
                     if (QuantParam.QuantProcessing.ProcSubAutoType == (int)AutoSubtractTypeEnum.Zeroed)
                         {
                         returnValue = VectorOperations.Subtract( UpdatedSpectrum, QuantParam.QuantGeneral.RefOffset );
-                        returnValue = VectorOperations.SubtractScaled( UpdatedSpectrum, PreserveSpectrum, ScaleFactor0 );
+                        if (returnValue)
+                            returnValue = VectorOperations.SubtractScaled( UpdatedSpectrum, PreserveSpectrum, ScaleFactor0 );
                         if (!returnValue)
                             ErrorList.Add( Quant.Properties.Resources.IDS_PredSub4 );
                         }
