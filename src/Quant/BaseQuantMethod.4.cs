@@ -656,6 +656,10 @@ namespace Quant
 									qRegion.wQRegionType = QRegionTypes.QREG_INTERPPEAK;
 									qRegion.dbQPeakLoc = QSRegion;
 								}
+								else if (bPeaksUp)
+								{
+									qRegion.wQRegionType = QRegionTypes.QREG_MAXIMA;
+								}
 								else
 								{
 									qRegion.wQRegionType = QRegionTypes.QREG_MINIMA;
