@@ -190,7 +190,7 @@ namespace Quant
                             // single-space unit is treated like no unit.
                             if ((transUnit == null) || (transUnit.Length == 0))
                                 transUnit = quantParams.QuantComponents.ComponentList[comp].ComponentUnitName;
-                            if ((transUnit.Length > 0) && (transUnit != " "))
+                            if ((transUnit != null) && (transUnit.Length > 0) && (transUnit != " "))
                                 rpt = rpt + " (" + transUnit + ")";
                             QuantUtilities.AddResultAnsToResultContainer(quantParams.QuantComponents.ComponentList[comp].ComponentAnswerNanType,
                                 answerStr, resultPlugin, groupName, groupName, rpt, rpt,
