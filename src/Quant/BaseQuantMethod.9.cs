@@ -356,7 +356,7 @@ namespace Quant
             double absPtvy;
             IParamObjectList IPList = Spectrum as IParamObjectList;
 
-            // LastResultStr is parsed with the current culture, unlike the invariant-culture
+            // LastResultStr is parsed with the invariant culture, like the
             // parsing of the answers; an unparsable value stores an absorptivity of 0.
             if (!Double.TryParse(LastResultStr.ToString(
                 System.Globalization.CultureInfo.InvariantCulture),
@@ -366,7 +366,7 @@ namespace Quant
                 System.Globalization.NumberStyles.AllowDecimalPoint |
                 System.Globalization.NumberStyles.AllowThousands |
                 System.Globalization.NumberStyles.AllowExponent,
-                System.Globalization.CultureInfo.CurrentCulture,
+                System.Globalization.CultureInfo.InvariantCulture,
                 out absPtvy))
             {
 
@@ -454,7 +454,7 @@ namespace Quant
                 System.Globalization.NumberStyles.AllowDecimalPoint |
                 System.Globalization.NumberStyles.AllowThousands |
                 System.Globalization.NumberStyles.AllowExponent,
-                System.Globalization.CultureInfo.CurrentCulture,
+                System.Globalization.CultureInfo.InvariantCulture,
                 out pathPtvy))
             {
 
@@ -471,7 +471,7 @@ namespace Quant
                 System.Globalization.NumberStyles.AllowDecimalPoint |
                 System.Globalization.NumberStyles.AllowThousands |
                 System.Globalization.NumberStyles.AllowExponent,
-                System.Globalization.CultureInfo.CurrentCulture,
+                System.Globalization.CultureInfo.InvariantCulture,
                 out pathDefPtvy))
             {
 
