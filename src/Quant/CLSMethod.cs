@@ -387,13 +387,13 @@ namespace Quant {
                                         CalibSpecStdConc[NumCalibSpects] = CompCorrectedConc;
                                     }
 
-                                    FineStatus = PreprocessSpectrum(LocalQuantParam, false, StandardData, StdPathlength, out IDataVector ClonedSpectrum);
-                                    FineStatus = ExtractPointsInRegion(LocalQuantParam, false, ClonedSpectrum, RegNum, out int NumSpectPoints, out double[] XValues, out double[] YValues);
+                                    FineStatus &= PreprocessSpectrum(LocalQuantParam, false, StandardData, StdPathlength, out IDataVector ClonedSpectrum);
+                                    FineStatus &= ExtractPointsInRegion(LocalQuantParam, false, ClonedSpectrum, RegNum, out int NumSpectPoints, out double[] XValues, out double[] YValues);
                                     // Each region must reduce to exactly one point per standard.
                                     // Anything else fails the calibration, records a zero response
                                     // and keeps the first reason already set.
                                     if (NumSpectPoints == 1) {
-                                        FineStatus = RemoveMeasureContribution(LocalQuantParam, RegNum, YValues[0], out double FixYValue);
+                                        FineStatus &= RemoveMeasureContribution(LocalQuantParam, RegNum, YValues[0], out double FixYValue);
                                         CalibSpecRespVal[NumCalibSpects] = FixYValue;
                                     }
                                     else {
@@ -423,9 +423,9 @@ namespace Quant {
                                     }
 
                                     // Without re-measuring, the response already stored in
-                                    // StandardBeersYValue[0] is reused, as the lists were
-                                    // preserved at 216.
-                                    CalibSpecRespVal[NumCalibSpects] = LocalQuantParam.QuantStandards.StandardList[SpecNum].StandardBeersYValue[0];
+                                    // StandardBeersYValue for this component is reused, as the
+                                    // lists were preserved at 216.
+                                    CalibSpecRespVal[NumCalibSpects] = LocalQuantParam.QuantStandards.StandardList[SpecNum].StandardBeersYValue[CompNum];
 
                                     NumCalibSpects++;
                                 }
@@ -1434,7 +1434,9 @@ namespace Quant {
                                     }
                                 }
                                 else {
-                                    ThisStdReplicates[LocalQuantParam.QuantStandards.StandardList[StdNum].StandardReplicateSet]++;
+                                    if (LocalQuantParam.QuantStandards.StandardList[StdNum].StandardReplicateSet == SNum) {
+                                        ThisStdReplicates[SNum]++;
+                                    }
                                 }
                             }
                             else {
@@ -1458,7 +1460,9 @@ namespace Quant {
                                     }
                                 }
                                 else {
-                                    ThisStdReplicates[LocalQuantParam.QuantStandards.StandardList[StdNum].StandardReplicateSet]++;
+                                    if (LocalQuantParam.QuantStandards.StandardList[StdNum].StandardReplicateSet == SNum) {
+                                        ThisStdReplicates[SNum]++;
+                                    }
                                 }
                             }
                         }
