@@ -345,15 +345,15 @@ namespace Quant
                     // is case-sensitive.
                     if (rGroup.ResultType.Equals(GroupName, StringComparison.OrdinalIgnoreCase))
                     {
-                        // This cast assumes every direct child is a QuantResultElement. A subgroup
-                        // added with AddNewGroupToGroup here would make the loop throw
-                        // InvalidCastException.
-                        foreach (QuantResultElement element in rGroup.SubComponents)
+                        // Only direct children that are QuantResultElement are compared. A subgroup
+                        // added with AddNewGroupToGroup here is skipped.
+                        foreach (object child in rGroup.SubComponents)
                         {
+                            QuantResultElement element = child as QuantResultElement;
                             // The item's ResultType (its ItemID) is what is compared, not its
                             // display Title. The first match is returned, and other groups with a
                             // name that differs only in case are still searched.
-                            if (element.GetReportParamName(0).Equals(ResultName))
+                            if ((element != null) && element.GetReportParamName(0).Equals(ResultName))
                             {
                                 return element;
                             }
