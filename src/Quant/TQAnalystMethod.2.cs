@@ -462,6 +462,13 @@ namespace Quant
 					else if (iComp == 2)
 						QuantParams.QuantRegions.RegionList[ip].RegBaselineType =
 							BaselineTypes.TranspectSlopeFromMean;
+					if (!retVal)
+						break;
+				}
+				if (!retVal)
+				{
+					ErrorList.Add(Properties.Resources.IDS_PredPointMismatch);
+					return false;
 				}
 				Dump2DArray(ExtractedPointsR, "qPro7ExtractedPoints");
 
