@@ -102,6 +102,7 @@ namespace Quant
                 }
 
             }
+            RobsonComposite = working;
             int NumComponents = TQInfo.TQHeader.wNumComponents;
             // Components are referenced by the single letters 'A' upward, one per component, so
             // the letter scan below only covers 'A' to 'Y'. At 26 components the formula is left
@@ -438,8 +439,7 @@ namespace Quant
                 MethObject.QuantCollectStd.StdLibraryEndX = TQInfo.TQMiscInfo.nfLibraryEndX;
                 MethObject.QuantCollectStd.StdLibraryDataPoints = TQInfo.TQMiscInfo.lLibraryPoints;
                 // These are sentinel starting values. A bound of -1 or NaN means "not set" and is
-                // ignored. Because of the else-if, a value that lowers min is never also tested
-                // against max. So with a single bound, max can stay at its sentinel.
+                // ignored. Each bound is tested against both min and max.
                 double min = 10000000.0;
                 double max = -10000000.0;
                 for (int i = 0; i < MethObject.QuantRegions.RegionList.Count; i++)
@@ -448,37 +448,37 @@ namespace Quant
                         !Double.IsNaN(MethObject.QuantRegions.RegionList[i].RegionXStart))
                     {
                         if (MethObject.QuantRegions.RegionList[i].RegionXStart < min) min = MethObject.QuantRegions.RegionList[i].RegionXStart;
-                        else if (MethObject.QuantRegions.RegionList[i].RegionXStart > max) max = MethObject.QuantRegions.RegionList[i].RegionXStart;
+                        if (MethObject.QuantRegions.RegionList[i].RegionXStart > max) max = MethObject.QuantRegions.RegionList[i].RegionXStart;
                     }
                     if (MethObject.QuantRegions.RegionList[i].RegionXEnd != -1.0 &&
                         !Double.IsNaN(MethObject.QuantRegions.RegionList[i].RegionXEnd))
                     {
                         if (MethObject.QuantRegions.RegionList[i].RegionXEnd < min) min = MethObject.QuantRegions.RegionList[i].RegionXEnd;
-                        else if (MethObject.QuantRegions.RegionList[i].RegionXEnd > max) max = MethObject.QuantRegions.RegionList[i].RegionXEnd;
+                        if (MethObject.QuantRegions.RegionList[i].RegionXEnd > max) max = MethObject.QuantRegions.RegionList[i].RegionXEnd;
                     }
                     if (MethObject.QuantRegions.RegionList[i].RegBase1Start != -1.0 &&
                         !Double.IsNaN(MethObject.QuantRegions.RegionList[i].RegBase1Start))
                     {
                         if (MethObject.QuantRegions.RegionList[i].RegBase1Start < min) min = MethObject.QuantRegions.RegionList[i].RegBase1Start;
-                        else if (MethObject.QuantRegions.RegionList[i].RegBase1Start > max) max = MethObject.QuantRegions.RegionList[i].RegBase1Start;
+                        if (MethObject.QuantRegions.RegionList[i].RegBase1Start > max) max = MethObject.QuantRegions.RegionList[i].RegBase1Start;
                     }
                     if (MethObject.QuantRegions.RegionList[i].RegBase1End != -1.0 &&
                         !Double.IsNaN(MethObject.QuantRegions.RegionList[i].RegBase1End))
                     {
                         if (MethObject.QuantRegions.RegionList[i].RegBase1End < min) min = MethObject.QuantRegions.RegionList[i].RegBase1End;
-                        else if (MethObject.QuantRegions.RegionList[i].RegBase1End > max) max = MethObject.QuantRegions.RegionList[i].RegBase1End;
+                        if (MethObject.QuantRegions.RegionList[i].RegBase1End > max) max = MethObject.QuantRegions.RegionList[i].RegBase1End;
                     }
                     if (MethObject.QuantRegions.RegionList[i].RegBase2Start != -1.0 &&
                         !Double.IsNaN(MethObject.QuantRegions.RegionList[i].RegBase2Start))
                     {
                         if (MethObject.QuantRegions.RegionList[i].RegBase2Start < min) min = MethObject.QuantRegions.RegionList[i].RegBase2Start;
-                        else if (MethObject.QuantRegions.RegionList[i].RegBase2Start > max) max = MethObject.QuantRegions.RegionList[i].RegBase2Start;
+                        if (MethObject.QuantRegions.RegionList[i].RegBase2Start > max) max = MethObject.QuantRegions.RegionList[i].RegBase2Start;
                     }
                     if (MethObject.QuantRegions.RegionList[i].RegBase2End != -1.0 &&
                         !Double.IsNaN(MethObject.QuantRegions.RegionList[i].RegBase2End))
                     {
                         if (MethObject.QuantRegions.RegionList[i].RegBase2End < min) min = MethObject.QuantRegions.RegionList[i].RegBase2End;
-                        else if (MethObject.QuantRegions.RegionList[i].RegBase2End > max) max = MethObject.QuantRegions.RegionList[i].RegBase2End;
+                        if (MethObject.QuantRegions.RegionList[i].RegBase2End > max) max = MethObject.QuantRegions.RegionList[i].RegBase2End;
                     }
                 }
 
@@ -509,37 +509,37 @@ namespace Quant
                         !Double.IsNaN(MethObject.QuantMeasurements.MeasurementList[i].MeasRegionXStart))
                     {
                         if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegionXStart < min) min = MethObject.QuantMeasurements.MeasurementList[i].MeasRegionXStart;
-                        else if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegionXStart > max) max = MethObject.QuantMeasurements.MeasurementList[i].MeasRegionXStart;
+                        if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegionXStart > max) max = MethObject.QuantMeasurements.MeasurementList[i].MeasRegionXStart;
                     }
                     if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegionXEnd != -1.0 &&
                         !Double.IsNaN(MethObject.QuantMeasurements.MeasurementList[i].MeasRegionXEnd))
                     {
                         if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegionXEnd < min) min = MethObject.QuantMeasurements.MeasurementList[i].MeasRegionXEnd;
-                        else if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegionXEnd > max) max = MethObject.QuantMeasurements.MeasurementList[i].MeasRegionXEnd;
+                        if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegionXEnd > max) max = MethObject.QuantMeasurements.MeasurementList[i].MeasRegionXEnd;
                     }
                     if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase1Start != -1.0 &&
                         !Double.IsNaN(MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase1Start))
                     {
                         if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase1Start < min) min = MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase1Start;
-                        else if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase1Start > max) max = MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase1Start;
+                        if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase1Start > max) max = MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase1Start;
                     }
                     if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase1End != -1.0 &&
                         !Double.IsNaN(MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase1End))
                     {
                         if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase1End < min) min = MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase1End;
-                        else if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase1End > max) max = MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase1End;
+                        if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase1End > max) max = MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase1End;
                     }
                     if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase2Start != -1.0 &&
                         !Double.IsNaN(MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase2Start))
                     {
                         if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase2Start < min) min = MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase2Start;
-                        else if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase2Start > max) max = MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase2Start;
+                        if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase2Start > max) max = MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase2Start;
                     }
                     if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase2End != -1.0 &&
                         !Double.IsNaN(MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase2End))
                     {
                         if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase2End < min) min = MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase2End;
-                        else if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase2End > max) max = MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase2End;
+                        if (MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase2End > max) max = MethObject.QuantMeasurements.MeasurementList[i].MeasRegBase2End;
                     }
                 }
                 // If no bound was found, or max never moved off its sentinel, the range is marked
