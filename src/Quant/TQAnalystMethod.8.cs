@@ -100,7 +100,7 @@ namespace Quant
                     {
                         TQMethodSupport.TQMiscInfo.bUseAcceptanceLimits = 0; /* Set value to false if any upper limit equals the lower limit*/
                     }
-                    else
+                    else if (i == 0)
                     {
                         TQMethodSupport.TQMiscInfo.bUseAcceptanceLimits = 1; /* else, keep it true!*/
                     }
@@ -128,7 +128,7 @@ namespace Quant
                     {
                         TQMethodSupport.TQMiscInfo.bUseThresholdLimits = 0; /* Set value to false if any upper limit equals the lower limit*/
                     }
-                    else
+                    else if (i == 0)
                     {
                         TQMethodSupport.TQMiscInfo.bUseThresholdLimits = 1; /* else, keep it true!*/
                     }
@@ -597,9 +597,10 @@ namespace Quant
                             if (CompRepCompound[i, 0] > CompRepCompound[i, 2])
                             {
                                 CompRepCompound[i, 0] = TQParameters.QuantMeasurements.MeasurementList[i].MeasAcceptanceHi;
+                                CompRepCompound[i, 1] = TQParameters.QuantMeasurements.MeasurementList[i].MeasAcceptanceHi;
                                 CompRepCompound[i, 2] = TQParameters.QuantMeasurements.MeasurementList[i].MeasAcceptanceLo;
                             }
-                            TQMethodSupport.TQMiscInfo.bUseAcceptanceLimits = 1;
+                            if (i == 0) TQMethodSupport.TQMiscInfo.bUseAcceptanceLimits = 1;
                         }
 
 
@@ -625,7 +626,7 @@ namespace Quant
                                 CompRepThres[i, 0] = TQParameters.QuantMeasurements.MeasurementList[i].MeasWarningHi;
                                 CompRepThres[i, 1] = TQParameters.QuantMeasurements.MeasurementList[i].MeasWarningLo;
                             }
-                            TQMethodSupport.TQMiscInfo.bUseThresholdLimits = 1;
+                            if (i == 0) TQMethodSupport.TQMiscInfo.bUseThresholdLimits = 1;
                         }
 
                         /* Report options for measurements */  /* Hard coded constant */
@@ -645,7 +646,7 @@ namespace Quant
                         /* Correct by User Coeffs? */
                         if ( TQParameters.QuantMeasurements.MeasurementList[i].MeasLinearCorrect)
                         { 
-                            TQMethodSupport.TQMiscInfo.bApplySlopeAndInt = 1;
+                            if (i == 0) TQMethodSupport.TQMiscInfo.bApplySlopeAndInt = 1;
                         }
                         else
                         {
