@@ -115,7 +115,7 @@ namespace Quant
 						Boolean found = true;
 						csub = "C(\"" + QuantParameters.QuantComponents.ComponentList[j].ComponentName + "\")";
 						compolength = csub.Length;
-						if (i + compolength < InSize)
+						if (i + compolength <= InSize)
 						{
 							for (compled = 0; compled < compolength; ++ compled)
 							{
@@ -156,7 +156,7 @@ namespace Quant
 						Boolean found = true;
 						tsub = "M(\"" + QuantParameters.QuantMeasurements.MeasurementList[j].MeasName + "\")";
 						compolength = tsub.Length;
-						if (i + compolength < InSize)
+						if (i + compolength <= InSize)
 						{
 							for (compled = 0; compled < compolength; ++ compled)
 							{
@@ -200,7 +200,7 @@ namespace Quant
 						
 						tsub = "V(\"" + compositeSearch + "\")";
 						compolength = tsub.Length;
-						if (i + compolength < InSize)
+						if (i + compolength <= InSize)
 						{
 							for (compled = 0; compled < compolength; ++ compled)
 							{
@@ -238,7 +238,7 @@ namespace Quant
 						Boolean found = true;
 						csub = "U(\"" + QuantParameters.QuantComponents.ComponentList[j].ComponentName + "\")";
 						compolength = csub.Length;
-						if (i + compolength < InSize)
+						if (i + compolength <= InSize)
 						{
 							for (compled = 0; compled < compolength; ++ compled)
 							{
