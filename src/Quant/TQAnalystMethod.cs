@@ -12,7 +12,7 @@ namespace Quant
     /// QuantMethod object for quantification of spectra data.
     /// </summary>
     [NorleriaPlugin]
-    public class TQAnalystMethod: BaseQuantMethod, IQuantMethodPlugin
+    public partial class TQAnalystMethod: BaseQuantMethod, IQuantMethodPlugin
     {
         private string m_ResultContainerClassName = "SpectrumResults";
         /// <summary>
