@@ -10,18 +10,18 @@ namespace quant.Utils
         ProjectRenamed = 4,
         ProjectChanged = 8,
         /// <summary>
-        /// As written, ProjectAll takes in FileChanged, not ProjectChanged.
+        /// ProjectAll takes in every project kind.
         /// </summary>
-        ProjectAll = ProjectCreated | ProjectDeleted | ProjectRenamed | FileChanged,
+        ProjectAll = ProjectCreated | ProjectDeleted | ProjectRenamed | ProjectChanged,
         
         FileCreated = 16,
         FileDeleted = 32,
         FileRenamed = 64,
         FileChanged = 128,
         /// <summary>
-        /// As written, FileAll takes in ProjectChanged, not FileChanged.
+        /// FileAll takes in every file kind.
         /// </summary>
-        FileAll = ProjectChanged | FileCreated | FileDeleted | FileRenamed,
+        FileAll = FileChanged | FileCreated | FileDeleted | FileRenamed,
 
         All = ProjectCreated | ProjectDeleted | ProjectRenamed | ProjectChanged | FileCreated | FileDeleted | FileRenamed | FileChanged
     }
