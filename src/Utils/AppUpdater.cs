@@ -64,6 +64,10 @@ namespace quant.Utils
                             }
                         }, error1 => { reject(error1); });
                     }
+                    else
+                    {
+                        reject("更新服务异常，请稍后再试");
+                    }
                 }, error =>
                 {
                     reject(error);
