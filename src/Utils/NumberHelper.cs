@@ -70,6 +70,15 @@ namespace quant.Utils
             {
                 NumString += mc[i];
             }
+            double parsed;
+            if (mc.Count > 1 && !double.TryParse(NumString, out parsed))
+            {
+                NumString = mc[0].Value;
+            }
+            if (mc.Count > 0 && mc[0].Index > 0 && number[mc[0].Index - 1] == '-')
+            {
+                NumString = "-" + NumString;
+            }
             return double.Parse(NumString);
         }
         public static int ParseInt(string number)
