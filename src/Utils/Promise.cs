@@ -63,6 +63,10 @@ namespace quant.Utils
 
             public void Resolve(DataType data, int index)
             {
+                if (resolvedDataArray == null)
+                {
+                    return;
+                }
                 resolvedDataArray[index] = data;
                 resolvedCount++;
 

@@ -31,6 +31,12 @@ namespace quant.Tests.Utils
             Promise<string, string>.All(new List<Promise<string, string>> { ok, failed }).Then(null, e => error = e);
             Assert.Equal("boom", error);
 
+            // A promise that resolves after another has rejected changes nothing.
+            Action<string> resolveLate = null;
+            var late = new Promise<string, string>((resolve, reject) => resolveLate = resolve);
+            Promise<string, string>.All(new List<Promise<string, string>> { late, failed }).Then(null, e => error = e);
+            resolveLate("late");
+
             List<string> empty = null;
             Promise<string, string>.All(new List<Promise<string, string>>()).Then(list => empty = list);
             Assert.Empty(empty);
