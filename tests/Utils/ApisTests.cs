@@ -18,6 +18,9 @@ namespace quant.Tests.Utils
             Assert.EndsWith("/v1/strategy/s1/orders.json?page=2&size=20", request.Url);
             Assert.Null(request.Data);
             Assert.Null(data["strategy_id"]);
+
+            request = Apis.GetRequestData("backtrack", "getStockBacktrackOrders", JObject.Parse("{strategy_id: 's1', page: '1&size=5 页'}"));
+            Assert.EndsWith("?page=1%26size%3D5%20%E9%A1%B5", request.Url);
         }
 
         [Fact]

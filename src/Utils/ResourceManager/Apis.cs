@@ -1225,12 +1225,12 @@ namespace quant.Utils.ResourceManager
                     {
                         // Builds "?k1=v1&k2=v2&", and the trailing "&" is trimmed below. For
                         // example, with {page: 2, size: 20} left over, the URL gains
-                        // "?page=2&size=20". Keys and values are not URL-encoded, and nested
+                        // "?page=2&size=20". Keys and values are URL-encoded, and nested
                         // objects or arrays are written in their JSON text form.
                         var urlParam = "?";
                         foreach (var kv in jo)
                         {
-                            urlParam += kv.Key + "=" + kv.Value + "&";
+                            urlParam += Uri.EscapeDataString(kv.Key) + "=" + Uri.EscapeDataString(kv.Value.ToString()) + "&";
                         }
                         // The loop ran at least once because jo is known to be non-empty here, so
                         // the last character is always the "&" appended by the loop.
