@@ -42,26 +42,31 @@ namespace quant.Utils.ResourceManager
                 }
             }
 
-            HttpRequestMessage requestMessage = new HttpRequestMessage
-            {
-                RequestUri = new Uri(rd.Url),
-                Method = GetHttpMethodByName(rd.Method)
-            };
-            if (requestMessage.Method == HttpMethod.Post)
-            {
-                requestMessage.Content = new StringContent((null != rd.Data) ? rd.Data.ToString() : "{}", Encoding.UTF8, "application/json");
-            }
-            if (null != rd.Header)
-            {
-                foreach (var i in rd.Header)
-                {
-                    requestMessage.Headers.Add(i.Key, i.Value.ToString());
-                }
-            }
             try
             {
+                HttpRequestMessage requestMessage = new HttpRequestMessage
+                {
+                    RequestUri = new Uri(rd.Url),
+                    Method = GetHttpMethodByName(rd.Method)
+                };
+                if (requestMessage.Method == HttpMethod.Post)
+                {
+                    requestMessage.Content = new StringContent((null != rd.Data) ? rd.Data.ToString() : "{}", Encoding.UTF8, "application/json");
+                }
+                if (null != rd.Header)
+                {
+                    foreach (var i in rd.Header)
+                    {
+                        requestMessage.Headers.Add(i.Key, i.Value.ToString());
+                    }
+                }
                 HttpResponseMessage respMessage = await client.SendAsync(requestMessage);
                 string respString = await respMessage.Content.ReadAsStringAsync();
+                if (!respMessage.IsSuccessStatusCode)
+                {
+                    errorCallback?.Invoke(respString);
+                    return;
+                }
                 if (rd.IsUseCache)
                 {
                     if (!respString.Equals(cacheString))
@@ -115,6 +120,7 @@ namespace quant.Utils.ResourceManager
                     try
                     {
                         HttpResponseMessage response = await httpClient.SendAsync(request);
+                        response.EnsureSuccessStatusCode();
 
                         using (Stream contentStream = await response.Content.ReadAsStreamAsync())
                         using (Stream stream = new FileStream(filename, FileMode.Create, FileAccess.Write, FileShare.None, 5000000, true))
