@@ -27,8 +27,10 @@ namespace quant.Utils
 
         public static bool CheckSum(string sourceFilePath)
         {
-            SevenZipExtractor sevenZipExtractor = new SevenZipExtractor(sourceFilePath);
-            return sevenZipExtractor.Check();
+            using (SevenZipExtractor sevenZipExtractor = new SevenZipExtractor(sourceFilePath))
+            {
+                return sevenZipExtractor.Check();
+            }
         }
 
         public class Extractor
@@ -80,17 +82,27 @@ namespace quant.Utils
                         isCanceled = true;
                     });
 
-                    var extr = new SevenZipExtractor(sourceFilePath);
-                    filesCount = extr.FilesCount;
-                    packedSize = extr.PackedSize;
-                    unpackedSize = extr.UnpackedSize;
-                    extr.Extracting += onExtracting;
-                    extr.ExtractionFinished += onExtractionFinished;
-                    extr.FileExtractionStarted += onFileExtractionStarted;
-                    extr.FileExtractionFinished += onFileExtractionFinished;
-                    extr.FileExists += onFileExists;
-                    extr.PreserveDirectoryStructure = true;
-                    extr.ExtractArchive(targetPath);
+                    try
+                    {
+                        using (var extr = new SevenZipExtractor(sourceFilePath))
+                        {
+                            filesCount = extr.FilesCount;
+                            packedSize = extr.PackedSize;
+                            unpackedSize = extr.UnpackedSize;
+                            extr.Extracting += onExtracting;
+                            extr.ExtractionFinished += onExtractionFinished;
+                            extr.FileExtractionStarted += onFileExtractionStarted;
+                            extr.FileExtractionFinished += onFileExtractionFinished;
+                            extr.FileExists += onFileExists;
+                            extr.PreserveDirectoryStructure = true;
+                            extr.ExtractArchive(targetPath);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        AppExitHelper.RemoveAppExitListenerByKey("SevenZipHelper");
+                        ExtractionCanceled?.Invoke(this, EventArgs.Empty);
+                    }
                 });
                 thread.Start();
             }

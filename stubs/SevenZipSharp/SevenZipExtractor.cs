@@ -10,7 +10,7 @@ using SharpCompress.Readers;
 
 namespace SevenZip
 {
-    public sealed class SevenZipExtractor : SevenZipBase
+    public sealed class SevenZipExtractor : SevenZipBase, IDisposable
     {
         private readonly string archiveFullName;
 
@@ -26,6 +26,11 @@ namespace SevenZip
         }
 
         public bool PreserveDirectoryStructure { get; set; } = true;
+
+        // Nothing stays open: each member opens the archive and closes it before it returns.
+        public void Dispose()
+        {
+        }
 
         public uint FilesCount
         {
