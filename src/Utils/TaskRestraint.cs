@@ -28,9 +28,9 @@ namespace quant.Utils
         private static Dictionary<string, List<Action<object>>> resolveByKey = new Dictionary<string, List<Action<object>>>();
         private static Dictionary<string, List<Action<object>>> rejectByKey = new Dictionary<string, List<Action<object>>>();
         private static object pushTaskLock = new object();
-        private static object pushClearTaskByKeyLock = new object();
-        private static object pushActionLock = new object();
-        private static object execAllActionsLock = new object();
+        private static object pushClearTaskByKeyLock = pushTaskLock;
+        private static object pushActionLock = pushTaskLock;
+        private static object execAllActionsLock = pushTaskLock;
 
         // 最近timeout毫秒内同一类型的请求只允许有一个，当成功或失败了以后，timeout毫秒内的数据将会返回同样的结果
         public static Promise<object, object> PushTask(string key, Func<Promise<object, object>> promiseFunction, int timeout = 5000)
@@ -72,25 +72,38 @@ namespace quant.Utils
                         cacheByKey[key] = new TaskData();
                         promiseFunction().Then((data) =>
                         {
-                            if (!cacheByKey.ContainsKey(key)) 
+                            lock (pushTaskLock)
                             {
-                                cacheByKey[key] = new TaskData();
+                                if (!cacheByKey.ContainsKey(key)) 
+                                {
+                                    cacheByKey[key] = new TaskData();
+                                }
+                                cacheByKey[key].Data = data;
                             }
-                            cacheByKey[key].Data = data;
                         },
                         (error) =>
                         {
-                            if (!cacheByKey.ContainsKey(key))
+                            lock (pushTaskLock)
                             {
-                                cacheByKey[key] = new TaskData();
+                                if (!cacheByKey.ContainsKey(key))
+                                {
+                                    cacheByKey[key] = new TaskData();
+                                }
+                                cacheByKey[key].Error = error;
                             }
-                            cacheByKey[key].Error = error;
                         },
                         (finallyData) =>
                         {
-                            cacheByKey[key].Done = true;
+                            lock (pushTaskLock)
+                            {
+                                if (!cacheByKey.ContainsKey(key))
+                                {
+                                    cacheByKey[key] = new TaskData();
+                                }
+                                cacheByKey[key].Done = true;
+                                PushClearTaskByKey(key, timeout);
+                            }
                             ExecAllActions(key);
-                            PushClearTaskByKey(key, timeout);
                         });
                     }
                 }
@@ -101,9 +114,16 @@ namespace quant.Utils
         {
             lock (pushClearTaskByKeyLock)
             {
+                TaskData taskData = cacheByKey.ContainsKey(key) ? cacheByKey[key] : null;
                 TimerHelper.SetTimeout(() =>
                 {
-                    cacheByKey.Remove(key);
+                    lock (pushClearTaskByKeyLock)
+                    {
+                        if (cacheByKey.ContainsKey(key) && cacheByKey[key] == taskData)
+                        {
+                            cacheByKey.Remove(key);
+                        }
+                    }
                 }, timeout);
             }
         }
@@ -130,29 +150,38 @@ namespace quant.Utils
 
         private static void ExecAllActions(string key)
         {
+            TaskData cacheData;
+            List<Action<object>> rejects = null, resolves = null;
             lock (execAllActionsLock)
             {
-                TaskData cacheData = cacheByKey.ContainsKey(key) ? cacheByKey[key] : null;
+                cacheData = cacheByKey.ContainsKey(key) ? cacheByKey[key] : null;
                 if (cacheData != null)
                 {
-                    // 执行队列内的回调
-                    if (cacheData.Error != null)
-                    {
-                        foreach (Action<object> reject in rejectByKey[key])
-                        {
-                            reject(cacheData.Error);
-                        }
-                    }
-                    else
-                    {
-                        foreach (Action<object> resolve in resolveByKey[key])
-                        {
-                            resolve(cacheData.Data);
-                        }
-                    }
                     // 按理这里不会出现key不存在的情况，除非ExecAllActions被执行了两次
+                    rejects = rejectByKey[key];
+                    resolves = resolveByKey[key];
                     rejectByKey.Remove(key);
                     resolveByKey.Remove(key);
+                }
+            }
+            // The callbacks run outside the lock: one may wait for the UI thread while the UI
+            // thread waits for the lock in PushTask.
+            if (cacheData != null)
+            {
+                // 执行队列内的回调
+                if (cacheData.Error != null)
+                {
+                    foreach (Action<object> reject in rejects)
+                    {
+                        reject(cacheData.Error);
+                    }
+                }
+                else
+                {
+                    foreach (Action<object> resolve in resolves)
+                    {
+                        resolve(cacheData.Data);
+                    }
                 }
             }
         }
