@@ -193,16 +193,21 @@ namespace quant.Utils
             }
         }
 
-        void PushAction(string jsString, Action<object> act) { pendingActions.Add(new PengdingAction(jsString, act)); }
-        void PushAction(Action action, Action<object> act) { pendingActions.Add(new PengdingAction(action, act)); }
+        void PushAction(string jsString, Action<object> act) { lock (pendingActions) pendingActions.Add(new PengdingAction(jsString, act)); }
+        void PushAction(Action action, Action<object> act) { lock (pendingActions) pendingActions.Add(new PengdingAction(action, act)); }
         void ExecAllPendingActions() {
             // Guard repeated here because both load handlers call this and either may fire while
             // the other flag is still false.
             if (!isMainFrameLoaded || !isPageLoaded) return;
-            if (pendingActions.Count <= 0) return;
+            List<PengdingAction> actions;
+            lock (pendingActions) {
+                if (pendingActions.Count <= 0) return;
+                actions = new List<PengdingAction>(pendingActions);
+                pendingActions.Clear();
+            }
             // Runs in insertion order; plain actions come first in each check, then scripts with a
             // result callback, then fire-and-forget scripts.
-            foreach (var act in pendingActions) {
+            foreach (var act in actions) {
                 if (act.Action != null) {
                     act.Action.Invoke();
                     // callback
@@ -213,9 +218,8 @@ namespace quant.Utils
                     ExecJsWithoutResult(act.JsString);
                 }
             }
-            // The list is cleared only after the loop, so an action that enqueues more work while
-            // it runs would change the list during enumeration.
-            pendingActions.Clear();
+            // The list is copied and cleared before the loop, so work enqueued while it runs stays
+            // queued for the next drain.
         }
 
         // refer to: http://cefsharp.github.io/api/67.0.0/html/M_CefSharp_IFrame_ExecuteJavaScriptAsync.htm
@@ -228,7 +232,7 @@ namespace quant.Utils
         void ExecJsWithResult(string jsString, Action<object> successCallback) {
             Console.WriteLine("eval js: {0}", jsString);
             // Continuation is posted to the caller's synchronization context so callbacks can
-            // touch UI controls; this requires calling from a thread that has one.
+            // touch UI controls; a thread without one uses the current task scheduler instead.
             browser.GetBrowser().MainFrame.EvaluateScriptAsync(jsString).ContinueWith(t => {
                 if (!t.IsFaulted) {
                     var response = t.Result;
@@ -237,7 +241,9 @@ namespace quant.Utils
                     // alone. A faulted task never invokes the callback.
                     successCallback?.Invoke(response.Success ? response.Result ?? null : response.Message);
                 }
-            }, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
+            }, System.Threading.SynchronizationContext.Current != null
+                ? System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext()
+                : System.Threading.Tasks.TaskScheduler.Current);
         }
     }
 }
