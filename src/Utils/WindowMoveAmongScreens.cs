@@ -94,9 +94,9 @@ namespace quant.Utils
                     return;
                 }
 
-                foreach (Action<Screen, Screen> handler in handlers)
+                for (int i = 0; i < handlers.Count; i++)
                 {
-                    handler?.Invoke(newScreen, screen);
+                    handlers[i]?.Invoke(newScreen, screen);
                 }
 
                 screen = newScreen;
