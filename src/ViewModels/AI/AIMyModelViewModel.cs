@@ -417,6 +417,8 @@ namespace quant.ViewModels.AI
                     {
                         int originLength = FileList.Count;
                         projectVM.RefreshFilesByChangeType(e.ChangeType, e.OldFileName, e.FileName);
+                        NotifyPropertyChanged("IsFileOpened");
+                        NotifyPropertyChanged("CurrentDocument");
                         // Same to-or-from-empty test as for projects.
                         if (originLength * FileList.Count == 0)
                         {
@@ -1055,6 +1057,10 @@ namespace quant.ViewModels.AI
                 if (fileVM != null)
                 {
                     files.Remove(fileVM);
+                    if (currentFile == fileVM)
+                    {
+                        CurrentFile = null;
+                    }
                 }
             }
         }
