@@ -54,6 +54,7 @@ namespace quant.ViewModels.AI.Common
             get { return data; }
             set
             {
+                data = value;
                 NotifyPropertyChanged("Data");
             }
         }
