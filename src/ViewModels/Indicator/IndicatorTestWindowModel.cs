@@ -68,9 +68,8 @@ namespace quant.ViewModels.Indicator
             }
             set
             {
-                // The setter stores the value as given, without restoring the two-character prefix
-                // the getter removed.
-                testCase.Symbol = value;
+                // The setter restores the two-character prefix the getter removed.
+                testCase.Symbol = testCase.Symbol.Substring(0, 2) + value;
                 NotifyPropertyChanged("Symbol");
             }
         }
@@ -264,7 +263,7 @@ namespace quant.ViewModels.Indicator
                         IndicatorModel.GetTestResultByTestID(
                             testId,
                             (data) => {
-                                stopTimer();
+                                if (!tryStopTimer()) return;
                                 promptViewModel.ShowSuccess("测试完成");
                                 
                                 List<string> tmpList = new List<string>();
@@ -296,7 +295,7 @@ namespace quant.ViewModels.Indicator
                                 }
                             },
                             (error) => {
-                                stopTimer();
+                                if (!tryStopTimer()) return;
                                 promptViewModel.ShowAlert("计算出错", error, new List<string>() { "知道了" });
                             }
                         );
@@ -359,12 +358,19 @@ namespace quant.ViewModels.Indicator
 
         private void stopTimer()
         {
-            if (timer != null)
+            tryStopTimer();
+        }
+
+        private bool tryStopTimer()
+        {
+            Timer t = System.Threading.Interlocked.Exchange(ref timer, null);
+            if (t == null)
             {
-                timer.Stop();
-                timer.Dispose();
+                return false;
             }
-            timer = null;
+            t.Stop();
+            t.Dispose();
+            return true;
         }
 
     }
