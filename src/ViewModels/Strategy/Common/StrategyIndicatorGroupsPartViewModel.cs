@@ -268,10 +268,10 @@ namespace quant.ViewModels.Strategy.Common
         public void AddCell(int groupIndex, int ruleIndex, IndicatorFunction func, bool isNotClone = true)
         {
             var gvm = groupVMs[groupIndex];
-            gvm.AddFunctionAt(ruleIndex, isNotClone ? func : func.Clone());
-            // The reported rule index is always the last position, even when the function was
-            // inserted earlier in the list.
-            CellAdded?.Invoke(this, new StrategyRuleChangedEventArgs(StrategyRuleChangedAction.RULE_ADD, groupIndex, gvm.Funcs.Count - 1, func));
+            var added = isNotClone ? func : func.Clone();
+            gvm.AddFunctionAt(ruleIndex, added);
+            // The reported rule index is the position the function actually took in the list.
+            CellAdded?.Invoke(this, new StrategyRuleChangedEventArgs(StrategyRuleChangedAction.RULE_ADD, groupIndex, gvm.Funcs.IndexOf(added), func));
         }
 
         public void AddCell(int groupIndex, IndicatorFunction func)
@@ -292,8 +292,9 @@ namespace quant.ViewModels.Strategy.Common
 
         public void RemoveCell(int groupIndex, int cellIndex)
         {
+            var removed = FindFunction(groupIndex, cellIndex);
             groupVMs[groupIndex].RemoveFunctionAt(cellIndex);
-            CellRemoved?.Invoke(this, new StrategyRuleChangedEventArgs(StrategyRuleChangedAction.RULE_REMOVE, groupIndex, cellIndex, null));
+            CellRemoved?.Invoke(this, new StrategyRuleChangedEventArgs(StrategyRuleChangedAction.RULE_REMOVE, groupIndex, cellIndex, removed));
         }
         #endregion
 
