@@ -216,8 +216,10 @@ namespace quant.ViewModels.Strategy.Common
             }
             set
             {
+                PushAction("NewShares", newShares, value);
                 newShares = value;
                 NotifyPropertyChanged("NewShares");
+                NotifyPropertyChanged("NewSharesDuration");
             }
         }
 
@@ -238,14 +240,14 @@ namespace quant.ViewModels.Strategy.Common
             }
             set
             {
-                // The old label is read before newShares changes; a label not in the list is
+                // The old symbol is read before newShares changes; a label not in the list is
                 // ignored and nothing is recorded.
-                string oldValue = NewSharesDuration;
+                string oldValue = newShares;
                 int index = newShareList.IndexOf(value);
                 if (index > -1)
                 {
                     newShares = newShareSymbolList[index];
-                    PushAction("NewSharesDuration", oldValue, NewSharesDuration);
+                    PushAction("NewShares", oldValue, newShares);
                     NotifyPropertyChanged("NewSharesDuration");
                     NotifyPropertyChanged("NewShares");
                 }
