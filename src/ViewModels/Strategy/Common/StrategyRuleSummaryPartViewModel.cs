@@ -55,11 +55,19 @@ namespace quant.ViewModels.Strategy.Common
             {
                 return ruleSummaryArray;
             }
-            // Replacing the list does not subscribe to its CollectionChanged, so later adds or
-            // removes will not refresh IsRuleVisible.
+            // Replacing the list moves the CollectionChanged subscription to the new list, so later
+            // adds or removes refresh IsRuleVisible.
             set
             {
+                if (ruleSummaryArray != null)
+                {
+                    ruleSummaryArray.CollectionChanged -= RuleSummaryArray_CollectionChanged;
+                }
                 ruleSummaryArray = value;
+                if (ruleSummaryArray != null)
+                {
+                    ruleSummaryArray.CollectionChanged += RuleSummaryArray_CollectionChanged;
+                }
                 NotifyPropertyChanged("IsRuleVisible");
                 NotifyPropertyChanged("RuleSummaryArray");
             }
@@ -111,6 +119,11 @@ namespace quant.ViewModels.Strategy.Common
         public void SetData(ObservableCollection<StrategyRuleSummaryPartItem> ruleSummaryArray)
         {
             RuleSummaryArray = ruleSummaryArray;
+        }
+
+        private void RuleSummaryArray_CollectionChanged(object s, NotifyCollectionChangedEventArgs e)
+        {
+            NotifyPropertyChanged("IsRuleVisible");
         }
     }
 }
