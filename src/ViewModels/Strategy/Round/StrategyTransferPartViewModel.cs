@@ -42,11 +42,12 @@ namespace quant.ViewModels.Strategy.Round
             get
             {
                 // Looks up the label by rebuilding the symbol, e.g. period "month" and N 2 give
-                // "month_2", which maps to "每2月"; a pair not in the table makes IndexOf return -1
-                // and the indexer throw.
+                // "month_2", which maps to "每2月"; a pair not in the table, such as a "day" period
+                // left over from day mode, falls back to the weekly label.
                 if (IsNotByDay)
                 {
-                    return switchNameArray[switchSymbolArray.IndexOf(switchPeroid + "_" + switchN)];
+                    int index = switchSymbolArray.IndexOf(switchPeroid + "_" + switchN);
+                    return index >= 0 ? switchNameArray[index] : switchNameArray[0];
                 }
                 else
                 {
