@@ -276,7 +276,7 @@ namespace quant.ViewModels.Strategy
 
             if (isStockVisible)
             {
-                double returns = double.NaN; double.TryParse(json["returns"] == null ? "null" : json["returns"].ToString(), out returns);
+                double returns; if (!double.TryParse(json["returns"] == null ? "null" : json["returns"].ToString(), out returns)) returns = double.NaN;
                 if (double.IsNaN(returns))
                 {
                     profitAndLoss = "--";
