@@ -1,3 +1,4 @@
+using System;
 using quant.Utils;
 using quant.ViewModels.AI;
 using System.Windows;
@@ -33,7 +34,7 @@ namespace quant.Views.AI
             {
                 // This keeps at least 160 px for the rows above the splitter, with a 40 px floor
                 // for the output pane. For example, a 600 px grid caps the output at 440 px.
-                this.EditorWrapperGrid.RowDefinitions[2].MaxHeight = this.EditorWrapperGrid.ActualHeight - 160;
+                this.EditorWrapperGrid.RowDefinitions[2].MaxHeight = Math.Max(0, this.EditorWrapperGrid.ActualHeight - 160);
                 this.EditorWrapperGrid.RowDefinitions[2].MinHeight = 40;
             }
         }
@@ -44,7 +45,7 @@ namespace quant.Views.AI
             // snapshot.
             if(e.HeightChanged && this.EditorWrapperGrid.RowDefinitions.Count == 3)
             {
-                this.EditorWrapperGrid.RowDefinitions[2].MaxHeight = this.EditorWrapperGrid.ActualHeight - 160;
+                this.EditorWrapperGrid.RowDefinitions[2].MaxHeight = Math.Max(0, this.EditorWrapperGrid.ActualHeight - 160);
                 this.EditorWrapperGrid.RowDefinitions[2].MinHeight = 40;
             }
         }
