@@ -78,7 +78,8 @@ namespace quant.Views.BBS
         {
             refreshButton = this.FindName("RefreshButton") as FrameworkElement;
             vm = this.DataContext as BBSMainViewModel;
-            InitWebView();
+            if (webView == null)
+                InitWebView();
             window = Window.GetWindow(this);
             WindowMoveAmongScreens.AddWindowMoveToAnotherScreenHandler(window, OnScreenChange);
         }
