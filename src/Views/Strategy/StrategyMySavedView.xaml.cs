@@ -41,7 +41,7 @@ namespace quant.Views.Strategy
         {
             // Rounds the wider of the grid and the list, less a 40 margin, down to whole 190-wide
             // columns; e.g. 1000 gives floor(960/190)=5, so 950.
-            double width = (int)System.Math.Floor((((ContentGrid.ActualWidth > ContentControl.ActualWidth ? ContentGrid.ActualWidth : ContentControl.ActualWidth) - 40) / 190)) * 190;
+            double width = System.Math.Max(0, (int)System.Math.Floor((((ContentGrid.ActualWidth > ContentControl.ActualWidth ? ContentGrid.ActualWidth : ContentControl.ActualWidth) - 40) / 190))) * 190;
             // Writing only on change keeps the width assignment from re-triggering layout with the
             // same value.
             if (width != ContentControl.Width)
