@@ -408,7 +408,7 @@ namespace quant.ViewModels.AI
                             SaveCommand.Execute(currentDocument == null ? "" : currentDocument.Text);
                             TimerHelper.SetTimeout(() =>
                             {
-                                Mouse.OverrideCursor = Cursors.Arrow;
+                                Mouse.OverrideCursor = null;
                             }, 200,true);
                             break;
                         case "save_as":
