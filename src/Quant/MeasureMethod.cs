@@ -948,10 +948,10 @@ namespace Quant
 			VectorTools.ExtractElement(Spectrum, Freq3, ref val3);
 
 			int iFloaterIsLeft = 0;
-			// The floater sits on whichever side has the steeper slope. If the slope from the
-			// start to the floater is steeper than the slope from the floater to the end, the
-			// baseline runs from the start to the floater; otherwise it runs from the floater to
-			// the end. For example, slopes 0.2 and 0.05 give start..floater.
+			// The baseline runs along the flatter side of the floater. If the slope from the
+			// floater to the end is less steep than the slope from the start to the floater, the
+			// baseline runs from the floater to the end; otherwise it runs from the start to the
+			// floater. For example, slopes 0.2 and 0.05 give floater..end.
 			double dFloaterSlope = System.Math.Abs((val2 - val1) / (Freq2 - Freq1));
 			if (System.Math.Abs((val3 - val2) / (Freq3 - Freq2)) < dFloaterSlope)
 				iFloaterIsLeft = 1;
