@@ -435,8 +435,8 @@ namespace quant.Controls
                 // Before layout ActualWidth is 0, giving -75; NaN lets the cell size itself
                 // instead.
                 width = width < 0 ? double.NaN : width;
-                // A new collection replaces the old one, so cells lose their active and enabled
-                // state on rebuild.
+                // A new collection replaces the old one, so cells lose their active state on
+                // rebuild; each new cell takes its enabled state from IsRuleEnabled.
                 indicatorCellViewModelArray = new ObservableCollection<IndicatorCellViewModel>();
                 foreach (var item in IndicatorFunctions)
                 {

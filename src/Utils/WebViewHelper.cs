@@ -199,6 +199,8 @@ namespace quant.Utils
             // Guard repeated here because both load handlers call this and either may fire while
             // the other flag is still false.
             if (!isMainFrameLoaded || !isPageLoaded) return;
+            // The list is copied and cleared before the loop, so work enqueued while it runs stays
+            // queued for the next drain.
             List<PengdingAction> actions;
             lock (pendingActions) {
                 if (pendingActions.Count <= 0) return;
@@ -218,8 +220,6 @@ namespace quant.Utils
                     ExecJsWithoutResult(act.JsString);
                 }
             }
-            // The list is copied and cleared before the loop, so work enqueued while it runs stays
-            // queued for the next drain.
         }
 
         // refer to: http://cefsharp.github.io/api/67.0.0/html/M_CefSharp_IFrame_ExecuteJavaScriptAsync.htm

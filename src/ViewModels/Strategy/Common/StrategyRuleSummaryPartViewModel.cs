@@ -99,10 +99,7 @@ namespace quant.ViewModels.Strategy.Common
             this.title = title;
             this.ruleSummaryArray = ruleSummaryArray;
             // Keeps IsRuleVisible in step as rows are added or removed; a null list throws here.
-            this.ruleSummaryArray.CollectionChanged += new NotifyCollectionChangedEventHandler((object s, NotifyCollectionChangedEventArgs e) =>
-            {
-                NotifyPropertyChanged("IsRuleVisible");
-            });
+            this.ruleSummaryArray.CollectionChanged += RuleSummaryArray_CollectionChanged;
             IsSuccessful = true;
         }
 
