@@ -28,9 +28,6 @@ namespace quant.Utils
         private static Dictionary<string, List<Action<object>>> resolveByKey = new Dictionary<string, List<Action<object>>>();
         private static Dictionary<string, List<Action<object>>> rejectByKey = new Dictionary<string, List<Action<object>>>();
         private static object pushTaskLock = new object();
-        private static object pushClearTaskByKeyLock = pushTaskLock;
-        private static object pushActionLock = pushTaskLock;
-        private static object execAllActionsLock = pushTaskLock;
 
         // 最近timeout毫秒内同一类型的请求只允许有一个，当成功或失败了以后，timeout毫秒内的数据将会返回同样的结果
         public static Promise<object, object> PushTask(string key, Func<Promise<object, object>> promiseFunction, int timeout = 5000)
@@ -112,12 +109,12 @@ namespace quant.Utils
 
         private static void PushClearTaskByKey(string key, int timeout)
         {
-            lock (pushClearTaskByKeyLock)
+            lock (pushTaskLock)
             {
                 TaskData taskData = cacheByKey.ContainsKey(key) ? cacheByKey[key] : null;
                 TimerHelper.SetTimeout(() =>
                 {
-                    lock (pushClearTaskByKeyLock)
+                    lock (pushTaskLock)
                     {
                         if (cacheByKey.ContainsKey(key) && cacheByKey[key] == taskData)
                         {
@@ -130,7 +127,7 @@ namespace quant.Utils
 
         private static void PushAction(string key, Action<object> resolve, Action<object> reject)
         {
-            lock (pushActionLock)
+            lock (pushTaskLock)
             {
                 // 队列中没有这个key
                 if (!resolveByKey.ContainsKey(key))
@@ -152,7 +149,7 @@ namespace quant.Utils
         {
             TaskData cacheData;
             List<Action<object>> rejects = null, resolves = null;
-            lock (execAllActionsLock)
+            lock (pushTaskLock)
             {
                 cacheData = cacheByKey.ContainsKey(key) ? cacheByKey[key] : null;
                 if (cacheData != null)
