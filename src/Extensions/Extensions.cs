@@ -31,7 +31,7 @@ namespace quant.Extensions
             box.Selection.Select(box.Document.ContentEnd, box.Document.ContentEnd);
         }
 
-        public static string ToGB2312(this string str)
+        public static string UnescapeUnicode(this string str)
         {
             try
             {

@@ -26,9 +26,9 @@ namespace quant.Models
 				string cpu = string.Empty; //cpu序列号
 				// With several processors, the last one enumerated wins. The value is cached only
 				// when it is not empty, so an empty result is queried again.
-				ManagementClass mc1 = new ManagementClass("win32_processor");
-				ManagementObjectCollection moc1 = mc1.GetInstances();
-				foreach (ManagementObject mo in moc1) {
+				ManagementClass processorClass = new ManagementClass("win32_processor");
+				ManagementObjectCollection processors = processorClass.GetInstances();
+				foreach (ManagementObject mo in processors) {
 					cpu = mo.Properties["processorID"].Value.ToString();
 				}
 				_cpuId = cpu;
@@ -68,9 +68,9 @@ namespace quant.Models
 				String disk = "";
 				// Uses the model of the last disk enumerated, so adding or reordering disks
 				// changes the fingerprint.
-				ManagementClass mc3 = new ManagementClass("win32_diskdrive");
-				ManagementObjectCollection moc3 = mc3.GetInstances();
-				foreach (ManagementObject mo in moc3) {
+				ManagementClass diskDriveClass = new ManagementClass("win32_diskdrive");
+				ManagementObjectCollection diskDrives = diskDriveClass.GetInstances();
+				foreach (ManagementObject mo in diskDrives) {
 					disk = mo.Properties["model"].Value.ToString();
 				}
 

@@ -20,9 +20,9 @@ namespace quant.Utils
             }
         }
 
-        public static Extractor Extract(string sourceFilePath, string targerPath)
+        public static Extractor Extract(string sourceFilePath, string targetPath)
         {
-            return new Extractor(sourceFilePath, targerPath);
+            return new Extractor(sourceFilePath, targetPath);
         }
 
         public static bool CheckSum(string sourceFilePath)

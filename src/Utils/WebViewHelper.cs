@@ -41,7 +41,7 @@ namespace quant.Utils
         /// </summary>
         bool isMainFrameLoaded = false, isPageLoaded = false;
 
-        List<PengdingAction> pendingActions = new List<PengdingAction>();
+        List<PendingAction> pendingActions = new List<PendingAction>();
 
         // constructor
         public WebViewHelper(ChromiumWebBrowser browser) {
@@ -159,17 +159,17 @@ namespace quant.Utils
 
         // clases
 
-        class PengdingAction
+        class PendingAction
         {
             public string JsString;
             public Action Action;
             public Action<object> SuccessCallback;
-            public PengdingAction(string jsString, Action<object> successCallback) {
+            public PendingAction(string jsString, Action<object> successCallback) {
                 this.JsString = jsString;
                 this.Action = null;
                 this.SuccessCallback = successCallback;
             }
-            public PengdingAction(Action action, Action<object> successCallback) {
+            public PendingAction(Action action, Action<object> successCallback) {
                 this.JsString = null;
                 this.Action = action;
                 this.SuccessCallback = successCallback;
@@ -193,18 +193,18 @@ namespace quant.Utils
             }
         }
 
-        void PushAction(string jsString, Action<object> act) { lock (pendingActions) pendingActions.Add(new PengdingAction(jsString, act)); }
-        void PushAction(Action action, Action<object> act) { lock (pendingActions) pendingActions.Add(new PengdingAction(action, act)); }
+        void PushAction(string jsString, Action<object> act) { lock (pendingActions) pendingActions.Add(new PendingAction(jsString, act)); }
+        void PushAction(Action action, Action<object> act) { lock (pendingActions) pendingActions.Add(new PendingAction(action, act)); }
         void ExecAllPendingActions() {
             // Guard repeated here because both load handlers call this and either may fire while
             // the other flag is still false.
             if (!isMainFrameLoaded || !isPageLoaded) return;
             // The list is copied and cleared before the loop, so work enqueued while it runs stays
             // queued for the next drain.
-            List<PengdingAction> actions;
+            List<PendingAction> actions;
             lock (pendingActions) {
                 if (pendingActions.Count <= 0) return;
-                actions = new List<PengdingAction>(pendingActions);
+                actions = new List<PendingAction>(pendingActions);
                 pendingActions.Clear();
             }
             // Runs in insertion order; plain actions come first in each check, then scripts with a

@@ -17,7 +17,7 @@ namespace quant.ViewModels.Indicator
 {
 	internal class IndicatorCreateWindowModel : ViewModelBase, IDisposable
 	{
-		public const int EDITTYEP_FORMULA = 1;
+		public const int EDITTYPE_FORMULA = 1;
 		public const int EDITTYPE_PYTHON = 2;
 		public static readonly Guid Token = Guid.NewGuid();
 		private bool isPatternChanged;
@@ -52,7 +52,7 @@ namespace quant.ViewModels.Indicator
 
 		public IndicatorCreateWindowModel()
 		{
-			indicator = new IndicatorData(EDITTYEP_FORMULA);
+			indicator = new IndicatorData(EDITTYPE_FORMULA);
 			initIndicatorHashCode = indicator.GetHashCode();
 			indicatorParams = new System.Collections.ObjectModel.ObservableCollection<IndicatorParamViewModel>();
 
@@ -73,9 +73,9 @@ namespace quant.ViewModels.Indicator
 			InitIndicatorWindowModel();
 		}
 
-		public IndicatorCreateWindowModel(IndicatorData id)
+		public IndicatorCreateWindowModel(IndicatorData indicator)
 		{
-			indicator = id;
+			this.indicator = indicator;
 			initIndicatorHashCode = indicator.GetHashCode();
 			indicatorParams = new System.Collections.ObjectModel.ObservableCollection<IndicatorParamViewModel>();
 			foreach (var param in indicator.Params)
@@ -909,7 +909,7 @@ namespace quant.ViewModels.Indicator
 
 		public static void EnsureType(int type)
 		{
-			if (type < EDITTYEP_FORMULA || type > EDITTYPE_PYTHON)
+			if (type < EDITTYPE_FORMULA || type > EDITTYPE_PYTHON)
 				throw new Exception("IndicatorCreateWindowModel 类型错误，不存在类型: " + type);
 		}
 

@@ -190,8 +190,8 @@ namespace quant.ViewModels.Indicator
 		{
 			// 使用IndicatorID为零表示新建指标
 			IndicatorCreateWindow win = new IndicatorCreateWindow();
-			IndicatorCreateWindowModel ipvm = new IndicatorCreateWindowModel(indicator);
-			win.DataContext = ipvm;
+			IndicatorCreateWindowModel windowVM = new IndicatorCreateWindowModel(indicator);
+			win.DataContext = windowVM;
 			win.Show();
 		}
 	}

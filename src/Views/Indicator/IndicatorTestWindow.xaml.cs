@@ -41,7 +41,6 @@ namespace quant.Views.Indicator
 
             // 视图加载完成后加入mainview
             ((ViewModels.Indicator.IndicatorTestWindowModel)this.DataContext).WebViewController = new WebViewHelper(webView);
-            var widthenhancescreen = (System.Windows.Controls.Grid)this.FindName("WebViewContainer");
             WebViewContainer.Children.Add(host);
         }
 

@@ -15,7 +15,7 @@ namespace quant.ViewModels.Strategy.Round
         private bool isByDay;                               // 日频换仓
         private string switchPeroid;                        // 换仓频率
         private int switchN;                                // 换仓频率
-        private int switchTradeday;                         // 换仓频率
+        private int switchTradeday;                         // 换仓交易日
         private int dayN;
 
         #region binding attributes
@@ -60,9 +60,9 @@ namespace quant.ViewModels.Strategy.Round
             {
                 // The name must be one of SwitchNameArray; an unknown name gives index -1 and
                 // throws before any field changes.
-                var sss = switchSymbolArray[switchNameArray.IndexOf(value)].Split('_');
-                switchPeroid = sss[0];
-                switchN = int.Parse(sss[1]);
+                var symbolParts = switchSymbolArray[switchNameArray.IndexOf(value)].Split('_');
+                switchPeroid = symbolParts[0];
+                switchN = int.Parse(symbolParts[1]);
                 NotifyPropertyChanged("SwitchNameString");
                 RefreshRule();
             }
