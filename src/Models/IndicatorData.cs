@@ -381,9 +381,8 @@ namespace quant.Models
 
         public IndicatorData()
         {
-            // Type 1 is TYPE_TECH_INDEX. This constructor skips EnsureType because the value is
-            // fixed.
-            this.Type = 1;
+            // This constructor skips EnsureType because the value is fixed.
+            this.Type = TYPE_TECH_INDEX;
             this.Params = new List<IndicatorParam>();
             this.TestCases = IndicatorData.GetIndicatorDefaultTestCaseList();
             this.RandomCases = new List<IndicatorTestCase>();

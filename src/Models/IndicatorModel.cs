@@ -192,10 +192,9 @@ namespace quant.Models {
                 errorCallback?.Invoke("公式不能为空");
                 return;
             }
-            IndicatorTestCase tc = testCase;
-            param["symbol"] = tc.Symbol;
-            param["start_time"] = tc.StartTime;
-            param["end_time"] = tc.EndTime;
+            param["symbol"] = testCase.Symbol;
+            param["start_time"] = testCase.StartTime;
+            param["end_time"] = testCase.EndTime;
 
             JObject indi = new JObject();
             JArray paramsJSON = new JArray();

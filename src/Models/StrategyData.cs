@@ -173,9 +173,8 @@ namespace quant.Models
 				return indicatorArrays;
 			}
 
-			indicatorArraysJSON = (JArray) indicatorArraysJSON;
 			// Each element must itself be an array; a non-array element makes the cast throw.
-			foreach (JArray ruleArray in indicatorArraysJSON)
+			foreach (JArray ruleArray in (JArray)indicatorArraysJSON)
 			{
 				var indicators = new List<StrategyIndicatorData>();
 				foreach (JToken indicatorJSON in ruleArray)

@@ -345,9 +345,7 @@ namespace quant.Utils
             // ("a", ".py") gives "a.py".
             int dotIndex = name.LastIndexOf(".");
             name = dotIndex > -1 ? name.Substring(0, dotIndex) : name;
-            name = name + extension;
-
-            return name;
+            return name + extension;
         }
 
         /// <summary>

@@ -239,7 +239,7 @@ namespace quant.Utils
                     // On success the callback gets the script result; on a script error it gets
                     // the error message string, so callers cannot tell the two apart by type
                     // alone. A faulted task never invokes the callback.
-                    successCallback?.Invoke(response.Success ? response.Result ?? null : response.Message);
+                    successCallback?.Invoke(response.Success ? response.Result : response.Message);
                 }
             }, System.Threading.SynchronizationContext.Current != null
                 ? System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext()

@@ -79,11 +79,10 @@ namespace quant.ViewModels.common
         /// </summary>
         public override string ToString()
         {
-            string s = "Key: " + Key +", "+
+            return "Key: " + Key +", "+
                 "Title: " + Title + ", " +
                 "Icon: " + Icon + ", " +
                 "IsSelected: " + IsSelected;
-            return s;
         }
     }
 }
