@@ -263,7 +263,7 @@ namespace quant.ViewModels.Indicator
                         IndicatorModel.GetTestResultByTestID(
                             testId,
                             (data) => {
-                                if (!tryStopTimer()) return;
+                                if (!stopTimer()) return;
                                 promptViewModel.ShowSuccess("测试完成");
                                 
                                 List<string> tmpList = new List<string>();
@@ -295,7 +295,7 @@ namespace quant.ViewModels.Indicator
                                 }
                             },
                             (error) => {
-                                if (!tryStopTimer()) return;
+                                if (!stopTimer()) return;
                                 promptViewModel.ShowAlert("计算出错", error, new List<string>() { "知道了" });
                             }
                         );
@@ -356,12 +356,7 @@ namespace quant.ViewModels.Indicator
             timer.Enabled = true;
         }
 
-        private void stopTimer()
-        {
-            tryStopTimer();
-        }
-
-        private bool tryStopTimer()
+        private bool stopTimer()
         {
             Timer t = System.Threading.Interlocked.Exchange(ref timer, null);
             if (t == null)
