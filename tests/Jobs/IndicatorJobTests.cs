@@ -96,6 +96,12 @@ namespace quant.Tests.Jobs
             rule.Formula = "C>REF(HHV(H,20),1)";
             Reply<bool>((ok, fail) => IndicatorModel.UpdatePublishedIndicator(rule, () => ok(true), fail));
             Assert.Equal(rule.Formula, Reply<IndicatorData>((ok, fail) => IndicatorModel.GetSavedIndicatorById(id, ok, fail)).Formula);
+
+            // Signed out, the published and the saved lists are refused and stop loading.
+            User.ClearUser();
+            var refused = new IndicatorItemListViewModel("my_published");
+            var saved = new IndicatorSavedItemListViewModel();
+            Until(() => refused.IsNotLoading && saved.IsNotLoading);
         }
 
         [Fact]
@@ -124,6 +130,7 @@ namespace quant.Tests.Jobs
             Assert.Equal(free.IndicatorID.ToString(), bought.Id);
             UntilEditorLists(functions => functions.Any(function => function.ID == bought.Id));
 
+            bought.Indicator.Enabled = null;   // unset, as the list reads it: shown
             purchased.ContextItemList[0].Action.Execute(bought);   // 编写策略时隐藏
             Until(() => bought.Indicator.Enabled == false);
             UntilEditorLists(functions => functions.Count == 0);

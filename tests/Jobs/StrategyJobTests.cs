@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using quant.Models;
+using quant.ViewModels;
 using quant.ViewModels.common;
 using quant.ViewModels.Strategy;
 using Xunit;
@@ -43,6 +44,14 @@ namespace quant.Tests.Jobs
             Until(() => list.ItemModelList != all);
             Assert.Equal(20, list.ItemModelList.Count);
 
+            // Signed out, the next page and a new list are refused: both stop loading, and the page is asked again.
+            User.ClearUser();
+            MainViewModel.PromptVM.Title = null;
+            list.FetchMoreDataCmd.Execute(null);
+            Until(() => MainViewModel.PromptVM.Title == "请先登录");
+            var refused = new StrategyItemListViewModel("market");
+            Until(() => refused.IsNotLoading);
+            SignIn();
             list.FetchMoreDataCmd.Execute(null);
             Until(() => list.ItemModelList.Count == 21);
             Assert.All(list.ItemModelList, item => Assert.Equal("round", item.Strategy.StrategyType));

@@ -158,7 +158,9 @@ namespace quant.ViewModels.Indicator
 
         private void OnError(string errorMessage)
         {
-
+            IsLoading = false;
+            isLoadingMore = false;
+            MainViewModel.PromptVM.ShowFail(errorMessage);
         }
 
         private void SubscribeIndicator(IndicatorItemViewModel indicatorVM)
@@ -205,7 +207,7 @@ namespace quant.ViewModels.Indicator
         }
 
         private void DisableIndicator(IndicatorItemViewModel indicatorVM) {
-            var isEnabled = !(indicatorVM.Indicator.Enabled ?? false);
+            var isEnabled = !(indicatorVM.Indicator.Enabled ?? true);
             MainViewModel.PromptVM.ShowLoading("提交中", int.MaxValue);
             IndicatorModel.EnableIndicator(indicatorVM.Id, isEnabled, () => {
                 indicatorVM.IsEnabled = isEnabled;
@@ -275,7 +277,7 @@ namespace quant.ViewModels.Indicator
                                 itemModelList.Add(new IndicatorItemViewModel(indicator));
                             }
                             isLoadingMore = false;
-                        }, errorMessage => OnError(errorMessage));
+                        }, errorMessage => { page--; OnError(errorMessage); });
                     }
                 });
             }

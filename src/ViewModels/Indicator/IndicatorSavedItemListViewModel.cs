@@ -113,6 +113,8 @@ namespace quant.ViewModels.Indicator
 
         private void OnError(string errorMessage)
         {
+            IsLoading = false;
+            MainViewModel.PromptVM.ShowFail(errorMessage);
         }
 
 

@@ -138,6 +138,9 @@ namespace quant.ViewModels.Strategy
         }
         private void OnError(string errorMessage)
         {
+            IsLoading = false;
+            isLoadingMore = false;
+            MainViewModel.PromptVM.ShowFail(errorMessage);
         }
 
         private void OpenStrategy(StrategyItemViewModel strategyVM)
@@ -247,6 +250,7 @@ namespace quant.ViewModels.Strategy
                             isLoadingMore = false;
                         }, errorMessage =>
                         {
+                            page--;
                             OnError(errorMessage);
                         }, false);
                     }
