@@ -146,13 +146,13 @@ namespace quant.ViewModels.Indicator
         {
             // _min _max _step 之间相互关联验证 
             NotifyPropertyChanged("IsMinInvalid");
-            NotifyPropertyChanged("MinInvalidMessage");
+            NotifyPropertyChanged("MinTip");
 
             NotifyPropertyChanged("IsMaxInvalid");
-            NotifyPropertyChanged("MaxInvalidMessage");
+            NotifyPropertyChanged("MaxTip");
 
             NotifyPropertyChanged("IsStepInvalid");
-            NotifyPropertyChanged("StepInvalidMessage");
+            NotifyPropertyChanged("StepTip");
 
             // _min _max _step 之间相互关联，而 defaultValue和type 和 取值范围 相关，
             // 因此通知默认值验证结果，即便未设置默认值也要检查是否在取值范围内
