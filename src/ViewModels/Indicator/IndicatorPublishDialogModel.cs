@@ -239,8 +239,8 @@ namespace quant.ViewModels.Indicator
                     publishParams.Name = this.Name;
                     publishParams.Type = IndicatorData.GetTypeSymbolName(this.indicator.Type);
                     publishParams.TestCases = this.indicator.TestCases;
-                    publishParams.QCoin = price == 0 ? 100 : price;
-                    publishParams.Points = 0;
+                    publishParams.QCoin = IsQCoin ? (price == 0 ? 100 : price) : 0;
+                    publishParams.Points = IsPoints ? (price == 0 ? 100 : price) : 0;
 
                     // 发布到商城逻辑
                     if (publishCallback == null)
