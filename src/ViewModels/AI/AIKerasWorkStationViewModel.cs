@@ -42,7 +42,6 @@ namespace quant.ViewModels.AI
         }
         private object outputCachePushLock = new object();
         private List<OutputItem> outputCache;
-        private object outputCacheFlushLock = new object();
 
         private bool isOutputScrollLocked;
         private RichTextBox outputRichTextBox;
@@ -326,7 +325,7 @@ namespace quant.ViewModels.AI
         public void FlushOutput()
         {
             //加锁，一次只做一次输出
-            lock (outputCacheFlushLock)
+            lock (outputCachePushLock)
             {
                 if (outputCache.Count > 0)
                 {
