@@ -91,7 +91,7 @@ namespace quant.ViewModels.Indicator
                 itc.Stockname = value;
                 List<string> matchedList = new List<string>();
                 int limit = 10;
-                for (int i = 0, l = availableStocks.Length; i < l; i++)
+                for (int i = 0, l = availableStocks?.Length ?? 0; i < l; i++)
                 {
                     if (availableStocks[i].Match(value))
                     {
