@@ -77,8 +77,7 @@ namespace quant.Controls
         private static void OnIsRuleEnabledPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             IndicatorCellGroup indicatorCellGroup = (IndicatorCellGroup)d;
-            // A non-bool or null value is read as enabled, while the getter reads the same value
-            // as disabled.
+            // A non-bool or null value is read as enabled, as the getter reads it.
             indicatorCellGroup.UpdateIsRuleEnabledProperty(e.NewValue as bool? ?? true);
         }
 
@@ -115,8 +114,8 @@ namespace quant.Controls
             get
             {
                 Object value = GetValue(IsRuleEnabledProperty);
-                // Anything other than a boxed true, including the "" default, reads as false.
-                return value is Boolean && (Boolean)value;
+                // Anything other than a boxed false, including the "" default, reads as true.
+                return !(value is Boolean) || (Boolean)value;
             }
             set { SetValue(IsRuleEnabledProperty, value); }
         }
