@@ -230,11 +230,10 @@ namespace Quant
 						QuantComp.CorrectXAverage = 0.0;
 						QuantComp.CorrectionPolyMonotonic = 0;
 						QuantComp.CorrectionPolynomial.Clear();
-						// Slope is added before intercept even though the array stores the
-						// intercept at column 0, so the list order is the reverse of the array
-						// order.
-						QuantComp.CorrectionPolynomial.Add(TQInfo.SlopeInterceptArray[Idx, 1]); // Slope
-						QuantComp.CorrectionPolynomial.Add(TQInfo.SlopeInterceptArray[Idx, 0]); // Intercept
+						// The array stores the slope at column 0 and the intercept at column 1
+						// (as WriteComponents writes them), and the polynomial is intercept-first.
+						QuantComp.CorrectionPolynomial.Add(TQInfo.SlopeInterceptArray[Idx, 1]); // Intercept
+						QuantComp.CorrectionPolynomial.Add(TQInfo.SlopeInterceptArray[Idx, 0]); // Slope
 					}
                     
 					// Correction Options

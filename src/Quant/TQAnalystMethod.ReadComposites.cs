@@ -51,12 +51,13 @@ namespace Quant
                         if (i > 0)
                         {
                             // A space is added before AND only when the previous character is not
-                            // already a space. For example, "A&B" becomes "A ANDB". The token
-                            // after it gets no added space.
+                            // already a space, and after it likewise. For example, "A&B" becomes
+                            // "A AND B".
                             if (TQ[i - 1] == ' ') working += "AND";
                             else working += " AND";
                         }
                         else working += " AND";
+                        if (i + 1 < TQ.Length && TQ[i + 1] != ' ') working += " ";
                     }
                     else if (Working == 0x7C)   // pipe => or
                     {
@@ -66,6 +67,7 @@ namespace Quant
                             else working += " OR";
                         }
                         else working += " OR";
+                        if (i + 1 < TQ.Length && TQ[i + 1] != ' ') working += " ";
                     }
                     else working += TQ[i].ToString();
                 }
@@ -88,6 +90,7 @@ namespace Quant
                             else working += " AND";
                         }
                         else working += " AND";
+                        if (i + 1 < TQ.Length && TQ[i + 1] != ' ') working += " ";
                     }
                     else if (Working == 0x7C)   // pipe => or
                     {
@@ -97,6 +100,7 @@ namespace Quant
                             else working += " OR";
                         }
                         else working += " OR";
+                        if (i + 1 < TQ.Length && TQ[i + 1] != ' ') working += " ";
                     }
                     else working += TQ[i].ToString();
                 }
