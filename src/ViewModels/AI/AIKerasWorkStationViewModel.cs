@@ -40,7 +40,7 @@ namespace quant.ViewModels.AI
                 IsError = isError;
             }
         }
-        private object outputCachePushLock = new object();
+        private object outputCacheLock = new object();
         private List<OutputItem> outputCache;
 
         private bool isOutputScrollLocked;
@@ -312,7 +312,7 @@ namespace quant.ViewModels.AI
 
         public void PushOutput(string data, bool isError)
         {
-            lock (outputCachePushLock)
+            lock (outputCacheLock)
             {
                 outputCache.Add(new OutputItem(data, isError));
                 if (outputCache.Count >= 99)
@@ -325,7 +325,7 @@ namespace quant.ViewModels.AI
         public void FlushOutput()
         {
             //加锁，一次只做一次输出
-            lock (outputCachePushLock)
+            lock (outputCacheLock)
             {
                 if (outputCache.Count > 0)
                 {

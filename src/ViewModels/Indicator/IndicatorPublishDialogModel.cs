@@ -239,8 +239,9 @@ namespace quant.ViewModels.Indicator
                     publishParams.Name = this.Name;
                     publishParams.Type = IndicatorData.GetTypeSymbolName(this.indicator.Type);
                     publishParams.TestCases = this.indicator.TestCases;
-                    publishParams.QCoin = IsQCoin ? (price == 0 ? 100 : price) : 0;
-                    publishParams.Points = IsPoints ? (price == 0 ? 100 : price) : 0;
+                    int payPrice = price == 0 ? 100 : price;
+                    publishParams.QCoin = IsQCoin ? payPrice : 0;
+                    publishParams.Points = IsPoints ? payPrice : 0;
 
                     // 发布到商城逻辑
                     if (publishCallback == null)
